@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SaleLabel : CachedBehaviour
+{
+	private void Start()
+	{
+		gameObject.SetActive(StoreWindow.IsSaleActive);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+public class UIColliderSettings : CachedBehaviour
+{
+	public GameObject ColliderTarget;
+	public bool CanUpdateCollider = true;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class UIMainBounds : CachedBehaviour 
+{
+	public tk2dBaseSprite MainBounds;
+}
