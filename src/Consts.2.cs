@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public static class Consts
+public static partial class Consts
 {
     public static class World
     {
@@ -502,11 +502,11 @@ public static class Consts
                 ColorUtility.Rgb(255, 255, 255),
                 ColorUtility.Rgb(185, 185, 185),
                 ColorUtility.Rgb(255, 255, 255),
-                baseForceToSwitch: 0,
-                randomForce: 0,
-                forceImpact: -60,
-                changeIntervalRange: new Range<int>(1000, 7500),
-                maxChangeIterations: 15
+                score: 0,
+                catchHealthDelta: 0,
+                healthDeltaPerSecond: -60,
+                blowForce: new Range<int>(1000, 7500),
+                blowFps: 15
             );
 
         public static readonly Dictionary<WaypointStyle, WaypointType> StageTypeByStyle =
@@ -518,11 +518,11 @@ public static class Consts
                         ColorUtility.Rgb(255, 255, 53),
                         ColorUtility.Rgb(56, 255, 66),
                         ColorUtility.Rgb(190, 190, 53),
-                        baseForceToSwitch: 120,
-                        randomForce: 30,
-                        forceImpact: 0,
-                        changeIntervalRange: new Range<int>(3000, 5000),
-                        maxChangeIterations: 15
+                        score: 120,
+                        catchHealthDelta: 30,
+                        healthDeltaPerSecond: 0,
+                        blowForce: new Range<int>(3000, 5000),
+                        blowFps: 15
                     )
                 },
                 {
@@ -531,11 +531,11 @@ public static class Consts
                         ColorUtility.Rgb(255, 255, 53),
                         ColorUtility.Rgb(56, 255, 66),
                         ColorUtility.Rgb(190, 190, 53),
-                        baseForceToSwitch: 120,
-                        randomForce: 30,
-                        forceImpact: 0,
-                        changeIntervalRange: new Range<int>(3000, 5000),
-                        maxChangeIterations: 15
+                        score: 120,
+                        catchHealthDelta: 30,
+                        healthDeltaPerSecond: 0,
+                        blowForce: new Range<int>(3000, 5000),
+                        blowFps: 15
                     )
                 },
                 {
@@ -589,11 +589,11 @@ public static class Consts
                         ColorUtility.Rgb(255, 255, 255),
                         ColorUtility.Rgb(185, 185, 185),
                         ColorUtility.Rgb(255, 255, 255),
-                        baseForceToSwitch: 0,
-                        randomForce: 0,
-                        forceImpact: 0,
-                        changeIntervalRange: new Range<int>(3000, 5000),
-                        maxChangeIterations: 15
+                        score: 0,
+                        catchHealthDelta: 0,
+                        healthDeltaPerSecond: 0,
+                        blowForce: new Range<int>(3000, 5000),
+                        blowFps: 15
                     )
                 },
                 {
@@ -602,11 +602,11 @@ public static class Consts
                         ColorUtility.Rgb(255, 255, 255),
                         ColorUtility.Rgb(185, 185, 185),
                         ColorUtility.Rgb(255, 255, 255),
-                        baseForceToSwitch: 0,
-                        randomForce: 0,
-                        forceImpact: 0,
-                        changeIntervalRange: new Range<int>(3000, 5000),
-                        maxChangeIterations: 15
+                        score: 0,
+                        catchHealthDelta: 0,
+                        healthDeltaPerSecond: 0,
+                        blowForce: new Range<int>(3000, 5000),
+                        blowFps: 15
                     )
                 },
                 {

@@ -161,6 +161,7 @@ public class Game : SingletonBehaviour<Game>
         Player = PlayerPrefab;
         Player.gameObject.SetActive(false);
         Physics.gravity = Vector3.zero;
+        World.Levels = Consts.Levels.List;
 
         SingletonBehaviour<World>.Instance.InitializedStartPoint += World_InitializedStartPoint;
 

@@ -75,7 +75,7 @@ public class WaypointSticky : WaypointRegular
 
     void HandleCollision()
     {
-        if (Game.Player.State != PlayerState.Active)
+        if (Game.Player.State != PlayerState.InAir)
         {
             return;
         }

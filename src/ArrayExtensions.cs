@@ -1,0 +1,22 @@
+using System;
+
+public static class ArrayExtensions
+{
+    public static bool IsNullOrEmpty<T>(this T[] array)
+    {
+        return array == null || array.Length == 0;
+    }
+
+    public static bool Contains<T>(this T[] array, T value)
+    {
+        return Array.IndexOf(array, value) >= 0;
+    }
+
+    /// <summary>
+    /// value.In(a, b, c): value is one of the given values.
+    /// </summary>
+    public static bool In<T>(this T value, params T[] values)
+    {
+        return Array.IndexOf(values, value) >= 0;
+    }
+}

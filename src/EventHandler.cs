@@ -1,0 +1,4 @@
+/// <summary>
+/// Event delegate with a typed sender.
+/// </summary>
+public delegate void EventHandler<TSender, TArgs>(TSender sender, TArgs e);

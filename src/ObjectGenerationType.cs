@@ -1,0 +1,5 @@
+public enum ObjectGenerationType
+{
+    CloseLinePoint,
+    NextLinePoint
+}

@@ -1,0 +1,11 @@
+using System;
+
+public class StateChangedEventArgs<T> : EventArgs
+{
+    public StateChangedEventArgs(T state)
+    {
+        State = state;
+    }
+
+    public T State { get; set; }
+}

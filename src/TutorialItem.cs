@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The pages of one tutorial (TutorialWindow.Items is indexed by (int)TutorialType).
+/// </summary>
+[Serializable]
+public class TutorialItem
+{
+    public GameObject[] Pages;
+}
