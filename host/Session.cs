@@ -1,0 +1,184 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// One run of the game: builds the scene, starts it and carries out typed commands, one a line.
+/// </summary>
+public class Session
+{
+    private const float Step = 1f / 60f;
+
+    private readonly StringBuilder _output = new StringBuilder();
+    private Vector3 _touch = new Vector3(640, 360, 0);
+
+    public Session(string settingsFolder, int seed = 0)
+    {
+        PlayerPrefs.Folder = settingsFolder;
+        Screen.SetResolution(1280, 720, true);
+        Debug.Listener = (condition, stackTrace, type) => _output.AppendLine(type == LogType.Log ? "log: " + condition
+            : type + ": " + condition + (type == LogType.Exception ? " " + stackTrace : ""));
+        Loop.Reset(seed);
+        Scene.Build();
+        Loop.StartScene();
+        Loop.Frame();
+    }
+
+    public bool IsQuit
+    {
+        get { return Loop.IsQuit; }
+    }
+
+    /// <summary>Carries out one command line; returns what it printed and the log lines written meanwhile.</summary>
+    public string Execute(string line)
+    {
+        var words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length > 0)
+        {
+            try
+            {
+                Run(words[0], words.Skip(1).ToArray());
+            }
+            catch (FormatException)
+            {
+                _output.AppendLine("bad number in: " + line);
+            }
+            catch (IndexOutOfRangeException)
+            {
+                _output.AppendLine("missing argument in: " + line);
+            }
+        }
+        var text = _output.ToString();
+        _output.Clear();
+        return text;
+    }
+
+    private void Run(string command, string[] args)
+    {
+        switch (command)
+        {
+            case "click":
+                var target = GameObject.Find(string.Join(" ", args));
+                var item = target == null ? null : target.GetComponent<tk2dUIItem>();
+                if (item == null)
+                {
+                    _output.AppendLine("nothing to click at " + string.Join(" ", args));
+                    return;
+                }
+                var ui = SingletonBehaviour<UI>.Instance;
+                if ((ui.InputBlocker.activeInHierarchy && target != ui.InputBlocker) || ui.WaitScreen.activeInHierarchy)
+                {
+                    _output.AppendLine("input is blocked (full-screen blocker or wait screen shown)");
+                    return;
+                }
+                item.SimulateClick();
+                Loop.Frame();
+                break;
+            case "key":
+                var keys = args[0].Split('+').Select(name => (KeyCode)Enum.Parse(typeof(KeyCode), name, true)).ToArray();
+                Array.ForEach(keys, key => Input.SimulateKey(key, true));
+                Loop.Frame();
+                Array.ForEach(keys, key => Input.SimulateKey(key, false));
+                break;
+            case "press":
+                Touch(args.Length == 2 ? new Vector3(Number(args[0]), Number(args[1]), 0) : _touch, true, 1);
+                break;
+            case "release":
+                Touch(_touch, false, 1);
+                break;
+            case "drag":
+                Move(Number(args[0]), Number(args[1]), 6);
+                break;
+            case "swipe":
+                Touch(_touch, true, 1);
+                Move(Number(args[0]), Number(args[1]), 3);
+                Touch(_touch, false, 1);
+                break;
+            case "wait":
+                Loop.Run(Number(args[0]));
+                break;
+            case "pause":
+            case "resume":
+                Loop.Pause(command == "pause");
+                Loop.Frame();
+                break;
+            case "look":
+                Look();
+                break;
+            case "debug":
+                _output.AppendLine("canBack " + UI.CanHandleBackButton + " blocker " + UI.Instance.InputBlocker.activeSelf + " wait " + UI.Instance.WaitScreen.activeSelf);
+                foreach (Component c in UnityEngine.Resources.FindObjectsOfTypeAll(Type.GetType(args[0] + ", Game")))
+                    _output.AppendLine(Path(c.transform) + " active " + c.gameObject.activeInHierarchy);
+                break;
+            case "quit":
+                Loop.Quit();
+                break;
+            default:
+                _output.AppendLine("unknown command: " + command + " (click, key, press, release, drag, swipe, wait, look, pause, resume, quit)");
+                break;
+        }
+    }
+
+    private static float Number(string text)
+    {
+        return float.Parse(text, CultureInfo.InvariantCulture);
+    }
+
+    private void Touch(Vector3 position, bool held, int frames)
+    {
+        _touch = position;
+        Input.SimulateMouse(position, held);
+        for (var i = 0; i < frames; i++)
+        {
+            Loop.Frame();
+        }
+    }
+
+    private void Move(float dx, float dy, int frames)
+    {
+        var start = _touch;
+        for (var i = 1; i <= frames; i++)
+        {
+            Touch(start + new Vector3(dx, dy, 0) * i / frames, true, 1);
+        }
+    }
+
+    private void Look()
+    {
+        var windows = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(MonoBehaviour))
+            .Where(c => c.GetType().Name.EndsWith("Window") && ((Component)c).gameObject.activeInHierarchy)
+            .Select(c => c.GetType().Name);
+        _output.AppendLine("windows: " + string.Join(", ", windows));
+        foreach (tk2dTextMesh label in UnityEngine.Resources.FindObjectsOfTypeAll(typeof(tk2dTextMesh)))
+        {
+            if (label.gameObject.activeInHierarchy && !string.IsNullOrEmpty(label.text))
+            {
+                _output.AppendLine("label " + Path(label.transform) + ": " + label.text.Replace("\n", " | "));
+            }
+        }
+        var player = Game.Player;
+        if (player != null && player.gameObject.activeInHierarchy)
+        {
+            _output.AppendLine(string.Format(CultureInfo.InvariantCulture,
+                "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0}",
+                player.State, player.Health, player.Score, player.Combo, player.LevelIndex, player.IsLevelPlateau, player.StarCount,
+                player.transform.position.x, player.transform.position.y));
+            if (player.Task != null)
+            {
+                _output.AppendLine(string.Format("task: {0} {1} done {2}", player.Task.Type, player.Task.Count, player.TaskCompleteCount));
+            }
+        }
+        _output.AppendLine(string.Format(
+            "settings: revives {0} stars {1} bought {2} music {3} sfx {4} vibration {5} location {6} tutorials {7} levels {8}",
+            Settings.Revives, Settings.StarCount, Settings.IsGameBought, Settings.IsMusicOn, Settings.IsSfxOn, Settings.IsVibrationOn,
+            Settings.LocationIndex, string.Join(",", Settings.KnownTutorials),
+            string.Join(",", Enumerable.Range(0, Consts.Levels.List.Length).Select(level => Settings.GetStars(level)))));
+    }
+
+    private static string Path(Transform transform)
+    {
+        return transform.parent == null ? transform.name : Path(transform.parent) + "/" + transform.name;
+    }
+}
