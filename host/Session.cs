@@ -107,11 +107,6 @@ public class Session
             case "look":
                 Look();
                 break;
-            case "debug":
-                _output.AppendLine("canBack " + UI.CanHandleBackButton + " blocker " + UI.Instance.InputBlocker.activeSelf + " wait " + UI.Instance.WaitScreen.activeSelf);
-                foreach (Component c in UnityEngine.Resources.FindObjectsOfTypeAll(Type.GetType(args[0] + ", Game")))
-                    _output.AppendLine(Path(c.transform) + " active " + c.gameObject.activeInHierarchy);
-                break;
             case "quit":
                 Loop.Quit();
                 break;
@@ -162,9 +157,9 @@ public class Session
         if (player != null && player.gameObject.activeInHierarchy)
         {
             _output.AppendLine(string.Format(CultureInfo.InvariantCulture,
-                "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0}",
+                "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0} velocity {9:0},{10:0}",
                 player.State, player.Health, player.Score, player.Combo, player.LevelIndex, player.IsLevelPlateau, player.StarCount,
-                player.transform.position.x, player.transform.position.y));
+                player.transform.position.x, player.transform.position.y, player.rigidbody.velocity.x, player.rigidbody.velocity.y));
             if (player.Task != null)
             {
                 _output.AppendLine(string.Format("task: {0} {1} done {2}", player.Task.Type, player.Task.Count, player.TaskCompleteCount));
