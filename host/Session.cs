@@ -153,6 +153,27 @@ public class Session
                 _output.AppendLine("label " + Path(label.transform) + ": " + label.text.Replace("\n", " | "));
             }
         }
+        foreach (LevelItem item in UnityEngine.Resources.FindObjectsOfTypeAll(typeof(LevelItem)))
+        {
+            if (item.gameObject.activeInHierarchy)
+            {
+                _output.AppendLine(string.Format("level item {0}: stars {1}{2}{3}", Path(item.transform), item.Stars.Count(star => star.gameObject.activeSelf),
+                    item.LockIcon.activeSelf ? " locked" : "", item.NewIcon.activeSelf ? " new" : ""));
+            }
+        }
+        var locations = SingletonBehaviour<LocationSelectWindow>.Instance;
+        if (locations.gameObject.activeInHierarchy)
+        {
+            var dots = locations.Dots.transform.Cast<Transform>().Where(dot => dot.gameObject.activeSelf).Select(dot => dot.GetComponent<tk2dSprite>()).ToList();
+            _output.AppendLine(string.Format("locations: ships {0} new levels {1} dots {2} page {3}",
+                string.Join(",", locations.ShipPartSprites.Select(ship => ship.CurrentSprite.name)),
+                string.Join(",", locations.LocationDetails.Select(detail => detail.NewLevelsIcon.gameObject.activeSelf ? 1 : 0)),
+                dots.Count, dots.FindIndex(dot => dot.scale.x == 1)));
+        }
+        if (GUILayout.Labels.Count > 0)
+        {
+            _output.AppendLine("gui: " + string.Join(" | ", GUILayout.Labels).TrimEnd().Replace(Environment.NewLine, " | "));
+        }
         var player = Game.Player;
         if (player != null && player.gameObject.activeInHierarchy)
         {

@@ -94,7 +94,7 @@ public class LocationSelectWindow : WindowSingletonBehaviour<LocationSelectWindo
                             }
                             DroidContainer.ReplaceXYLocal(shipPartAnimatedNew.transform.localPosition + offset);
                             DroidContainer.localEulerAngles = shipPartAnimatedNew.transform.localEulerAngles;
-                            index = i;
+                            index = selectedIndex = i;
                             AnimateShipRepair(0);
                         }
                     }

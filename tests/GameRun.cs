@@ -14,11 +14,17 @@ public sealed class GameRun
     private readonly object _session;
     private readonly MethodInfo _execute;
 
-    public GameRun(string settingsFolder = null)
+    /// <param name="systemLanguage">The phone's language (a UnityEngine.SystemLanguage name) while the scene starts; English if null.</param>
+    public GameRun(string settingsFolder = null, string systemLanguage = null)
     {
         SettingsFolder = settingsFolder ?? Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
         _context = new Context();
         var host = _context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+        if (systemLanguage != null)
+        {
+            var language = _context.LoadFromAssemblyName(new AssemblyName("UnityEngine")).GetType("UnityEngine.Application").GetProperty("systemLanguage");
+            language.SetValue(null, Enum.Parse(language.PropertyType, systemLanguage));
+        }
         var session = host.GetType("Session");
         _execute = session.GetMethod("Execute");
         _session = Activator.CreateInstance(session, SettingsFolder, 0);

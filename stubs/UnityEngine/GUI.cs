@@ -18,8 +18,8 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        /// <summary>Texts of the labels laid out most recently (the last 20).</summary>
-        internal static readonly List<string> Labels = new List<string>();
+        /// <summary>Host-facing: texts of the labels laid out in the last frame's OnGUI.</summary>
+        public static readonly List<string> Labels = new List<string>();
 
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
@@ -29,7 +29,6 @@ namespace UnityEngine
         public static void Label(string text, params GUILayoutOption[] options)
         {
             Labels.Add(text);
-            if (Labels.Count > 20) Labels.RemoveAt(0);
         }
     }
 

@@ -76,6 +76,7 @@ namespace UnityEngine
             }
             SendToStarted("Update");
             RunCoroutines();
+            GUILayout.Labels.Clear();
             SendToStarted("OnGUI");
             RunDestroys();
             Input.EndFrame();
