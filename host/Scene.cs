@@ -205,7 +205,7 @@ public static class Scene
         BuildLevelResultWindow(windows);
         Fill(Add<SettingsWindow>(windows, "SettingsWindow"));
         BuildStoreWindow(windows);
-        Fill(Add<OfferWindow>(windows, "OfferWindow"));
+        BuildOfferWindow(windows);
         Fill(Add<RateUsWindow>(windows, "RateUsWindow"));
         BuildTutorialWindow(windows);
         Fill(Add<AnimatedTutorialWindow>(windows, "AnimatedTutorialWindow"));
@@ -272,7 +272,9 @@ public static class Scene
         var window = Add<LevelResultWindow>(windows, "LevelResultWindow");
         Action<string, object> set = (name, value) => typeof(LevelResultWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, value);
         set("_droidParticles", Many<ParticleSystem>(window.transform, "DroidParticles", 3));
-        set("_inactiveDroids", Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3));
+        var droids = Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3);
+        Array.ForEach(droids, droid => droid.gameObject.AddComponent<MeshRenderer>());
+        set("_inactiveDroids", droids);
         set("_activeDroids", Many<tk2dSprite>(window.transform, "ActiveDroid", 3));
         set("_colorableSprites", new tk2dBaseSprite[0]);
         set("_colorableLabels", new tk2dTextMesh[0]);
@@ -297,6 +299,24 @@ public static class Scene
         {
             pack.Label.text = "{0} revives";
         }
+        Private<Component>(window, "_originalPriceLabel").transform.parent = Private<GameObject>(window, "_saleDetail").transform;
+        foreach (var name in new[] { "_fullGameIcon", "_disableAdsLabel", "_fullGameButton" })
+        {
+            Private<Component>(window, name).transform.parent = Private<GameObject[]>(window, "_fullGameDetail")[0].transform;
+        }
+    }
+
+    // The offer's sale price shows only in its sale block; its detail text takes the level count.
+    private static void BuildOfferWindow(Transform windows)
+    {
+        var window = Fill(Add<OfferWindow>(windows, "OfferWindow"));
+        Private<Component>(window, "_salePriceLabel").transform.parent = Private<GameObject>(window, "_saleDetail").transform;
+        Private<tk2dTextMesh>(window, "_detailLabel").text = "Get the full game: all {0} levels";
+    }
+
+    private static T Private<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
     private static void BuildTutorialWindow(Transform windows)

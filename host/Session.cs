@@ -165,6 +165,16 @@ public class Session
                 _output.AppendLine(string.Format("task: {0} {1} done {2}", player.Task.Type, player.Task.Count, player.TaskCompleteCount));
             }
         }
+        var toggles = SingletonBehaviour<SettingsWindow>.Instance;
+        if (toggles.gameObject.activeInHierarchy)
+        {
+            _output.AppendLine(string.Format("toggles: {0} {1} {2}", toggles.MusicControlSprite.CurrentSprite.name,
+                toggles.SfxControlSprite.CurrentSprite.name, toggles.VibrationControlSprite.CurrentSprite.name));
+        }
+        var music = SingletonBehaviour<MusicManager>.Instance.Source;
+        var sound = SingletonBehaviour<SoundManager>.Instance;
+        _output.AppendLine(string.Format(CultureInfo.InvariantCulture, "sound: music volume {0:0.00} mute {1} ui mute {2} game mute {3}",
+            music.volume, music.mute, sound.UiSource.mute, sound.GameSource.mute));
         _output.AppendLine(string.Format(
             "settings: revives {0} stars {1} bought {2} music {3} sfx {4} vibration {5} location {6} tutorials {7} levels {8}",
             Settings.Revives, Settings.StarCount, Settings.IsGameBought, Settings.IsMusicOn, Settings.IsSfxOn, Settings.IsVibrationOn,
