@@ -174,6 +174,7 @@ public static class Scene
 
         var gameUI = Add<GameUI>(ui.transform, "GameUI");
         gameUI.OnPlaceScorePrefab = Fill(Add<OnPlaceScore>(_assets, "OnPlaceScore"));
+        gameUI.OnPlaceScoreContainer = Add<Transform>(GameObject.Find("World").transform, "OnPlaceScoreContainer");
         gameUI.ScoreLabel = Fill(Add<PopupLabel>(gameUI.transform, "ScoreLabel"));
         gameUI.ScoreLabel.gameObject.AddComponent<UIStaticAnchor>().Anchor = tk2dBaseSprite.Anchor.UpperLeft;
         gameUI.PauseButton = Sprite(Add<tk2dUIItem>(gameUI.transform, "PauseButton"), "Button");
@@ -272,7 +273,9 @@ public static class Scene
         var window = Add<LevelResultWindow>(windows, "LevelResultWindow");
         Action<string, object> set = (name, value) => typeof(LevelResultWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, value);
         set("_droidParticles", Many<ParticleSystem>(window.transform, "DroidParticles", 3));
-        set("_inactiveDroids", Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3));
+        var droids = Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3);
+        Array.ForEach(droids, droid => droid.gameObject.AddComponent<MeshRenderer>());
+        set("_inactiveDroids", droids);
         set("_activeDroids", Many<tk2dSprite>(window.transform, "ActiveDroid", 3));
         set("_colorableSprites", new tk2dBaseSprite[0]);
         set("_colorableLabels", new tk2dTextMesh[0]);

@@ -160,6 +160,23 @@ public class Session
                 "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0} velocity {9:0},{10:0}",
                 player.State, player.Health, player.Score, player.Combo, player.LevelIndex, player.IsLevelPlateau, player.StarCount,
                 player.transform.position.x, player.transform.position.y, player.rigidbody.velocity.x, player.rigidbody.velocity.y));
+            var world = SingletonBehaviour<World>.Instance;
+            var camera = world.Camera.position;
+            var points = World.Points.Where(p => p.gameObject.activeInHierarchy).ToList();
+            _output.AppendLine(string.Format(CultureInfo.InvariantCulture, "world: camera {0:0},{1:0} bottom {2} points {3} on {4} lines from x {5:0} to {6:0} cords {7}",
+                camera.x, camera.y, WorldCamera.Instance.FixedCameraY, points.Count, points.Select(p => p.Line).Where(l => l != null).Distinct().Count(),
+                points.Select(p => p.transform.position.x).DefaultIfEmpty().Min(), points.Select(p => p.transform.position.x).DefaultIfEmpty().Max(), world.CordContainer.Cast<Transform>().Count(c => c.gameObject.activeSelf)));
+            _output.AppendLine("points: " + string.Join(", ", points.Where(p => p.Style != WaypointStyle.Empty
+                && p.transform.position.x > camera.x - p.Radius && p.transform.position.x < camera.x + WorldCamera.Width + p.Radius)
+                .Select(p => string.Format(CultureInfo.InvariantCulture, "{0} {1:0},{2:0} r{3}{4}", p.Style, p.transform.position.x, p.transform.position.y, p.Radius, p.IsCatchable ? "" : " off"))));
+            var low = SingletonBehaviour<LowHpIndicator>.Instance;
+            _output.AppendLine("effects: " + string.Join(", ", new[]
+            {
+                player.Hand.gameObject.activeSelf ? "hand" : null, player.Lightning.gameObject.activeInHierarchy ? "lightning" : null,
+                player.TalkBaloon.gameObject.activeInHierarchy ? "talk " + player.TalkBaloon.Sprite.CurrentSprite.name : null,
+                low.gameObject.activeInHierarchy ? string.Format(CultureInfo.InvariantCulture, "low hp {0:0.00}", low.GetComponentInChildren<tk2dSprite>().color.a) : null,
+                SingletonBehaviour<DashUI>.Instance.gameObject.activeInHierarchy ? "dash" : null,
+            }.Where(e => e != null)));
             if (player.Task != null)
             {
                 _output.AppendLine(string.Format("task: {0} {1} done {2}", player.Task.Type, player.Task.Count, player.TaskCompleteCount));
