@@ -174,6 +174,7 @@ public static class Scene
 
         var gameUI = Add<GameUI>(ui.transform, "GameUI");
         gameUI.OnPlaceScorePrefab = Fill(Add<OnPlaceScore>(_assets, "OnPlaceScore"));
+        gameUI.OnPlaceScoreContainer = Add<Transform>(GameObject.Find("World").transform, "OnPlaceScoreContainer");
         gameUI.ScoreLabel = Fill(Add<PopupLabel>(gameUI.transform, "ScoreLabel"));
         gameUI.ScoreLabel.gameObject.AddComponent<UIStaticAnchor>().Anchor = tk2dBaseSprite.Anchor.UpperLeft;
         gameUI.PauseButton = Sprite(Add<tk2dUIItem>(gameUI.transform, "PauseButton"), "Button");
