@@ -272,11 +272,19 @@ public static class Scene
         var window = Add<LevelResultWindow>(windows, "LevelResultWindow");
         Action<string, object> set = (name, value) => typeof(LevelResultWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, value);
         set("_droidParticles", Many<ParticleSystem>(window.transform, "DroidParticles", 3));
-        set("_inactiveDroids", Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3));
+        var droids = Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3);
+        Array.ForEach(droids, droid => droid.gameObject.AddComponent<MeshRenderer>()); // the window hides a won droid's placeholder by its renderer
+        set("_inactiveDroids", droids);
         set("_activeDroids", Many<tk2dSprite>(window.transform, "ActiveDroid", 3));
         set("_colorableSprites", new tk2dBaseSprite[0]);
         set("_colorableLabels", new tk2dTextMesh[0]);
         Fill(window);
+        // The stickers carry their labels.
+        Func<string, Transform> get = name => ((Component)typeof(LevelResultWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).transform;
+        foreach (var sticker in new[] { "_reviveBonus", "_levelClearBackground", "_levelFailedBackground", "_levelsUnlockedBackground" })
+        {
+            get(sticker.Replace("Background", "") + "Label").parent = get(sticker);
+        }
     }
 
     private static void BuildStoreWindow(Transform windows)

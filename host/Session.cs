@@ -164,6 +164,19 @@ public class Session
             {
                 _output.AppendLine(string.Format("task: {0} {1} done {2}", player.Task.Type, player.Task.Count, player.TaskCompleteCount));
             }
+            var status = SingletonBehaviour<TaskStatus>.Instance;
+            if (status.gameObject.activeInHierarchy)
+            {
+                _output.AppendLine("task status: " + string.Join(",", status.GetComponentsInChildren<tk2dSprite>().Select(s => s.CurrentSprite.name)));
+            }
+            // The points on the screen to catch or enter, and the one held.
+            var camera = WorldCamera.Instance.transform.position;
+            foreach (var point in World.Points.Where(p => (p.IsCatchable || p.Style == WaypointStyle.Portal || p == player.Point)
+                && p.gameObject.activeInHierarchy && p.transform.position.x > camera.x - p.Radius && p.transform.position.x < camera.x + WorldCamera.Width + p.Radius))
+            {
+                _output.AppendLine(string.Format(CultureInfo.InvariantCulture, "point: {0} at {1:0},{2:0} radius {3}{4}",
+                    point.Style, point.transform.position.x, point.transform.position.y, point.Radius, point == player.Point ? " held" : ""));
+            }
         }
         _output.AppendLine(string.Format(
             "settings: revives {0} stars {1} bought {2} music {3} sfx {4} vibration {5} location {6} tutorials {7} levels {8}",

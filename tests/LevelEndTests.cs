@@ -1,0 +1,354 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
+{
+    private const string Result = "LevelResultWindow/";
+    private readonly Dictionary<string, string> _seen;
+
+    public LevelEndTests(Journey journey)
+    {
+        _seen = journey.Seen;
+    }
+
+    // The "done when" session, looked at on the way: level 1 through task, plateau and portal, Next, level 2 to its locked portal.
+    public sealed class Journey
+    {
+        public readonly Dictionary<string, string> Seen = new Dictionary<string, string>();
+
+        public Journey()
+        {
+            var run = Start("Level 1", "s LevelStars 1:3");
+            Seen["start"] = run.Do("look");
+            Seen["counted"] = Play(run, look => look.Contains(" done 1"));
+            Seen["task done"] = Play(run, look => look.Contains("stars 1 "));
+            Seen["plateau"] = Play(run, look => look.Contains("plateau True"));
+            Seen["portal"] = Play(run, look => look.Contains("windows: LevelResultWindow"));
+            Seen["counting"] = run.Do("wait 3", "look");
+            Seen["result"] = run.Do("wait 6", "look");
+            Seen["next"] = Ready(run, "click " + Result + "NextLevelButton");
+            Seen["portal 2"] = Play(run, look => look.Contains("windows: LevelResultWindow"));
+            Seen["result 2"] = run.Do("wait 9", "look");
+            Seen["restart"] = Ready(run, "click " + Result + "RestartButton");
+        }
+    }
+
+    // A level from the list, the player hanging on its start point; saved settings lines "type key value" first.
+    private static GameRun Start(string item, params string[] prefs)
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllLines(Path.Combine(folder, "PlayerPrefs.txt"), prefs.Concat(new[] { "i IsWatchedBasicTutorial 1" }).Select(line => line.Replace(' ', '\t')));
+        var run = new GameRun(folder);
+        run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 2", "click Location0/ShipPart", "wait 2");
+        Ready(run, "click LevelSelectWindow/Items/" + item);
+        return run;
+    }
+
+    // Clicks, then goes past tutorial windows until the player hangs on a point; returns the click's look and the last look.
+    private static string Ready(GameRun run, string click)
+    {
+        var text = run.Do(click, "wait 2", "look");
+        for (var i = 0; i < 9 && !run.Do("look").Contains("player: OnPoint"); i++)
+        {
+            run.Do("click AnimatedTutorialWindow/PlayButton", "click TutorialWindow/NextButton", "wait 1");
+        }
+        return text + run.Do("look");
+    }
+
+    // Lets go of the start point with nothing to catch: the droid falls below the bottom line.
+    private static string Fall(GameRun run)
+    {
+        return run.Do("press", "wait 0.3", "release", "wait 4", "look");
+    }
+
+    // Plays like a person watching the screen until the look meets the condition (or the player dies or is gone): keeps the
+    // finger down, drags it the way the droid swings, lets go when the hand holds the droid on its circle and the flight ahead
+    // reaches a point further on (twice running, with or without the jump's push, turned a little), and presses again at once.
+    private static string Play(GameRun run, Func<string, bool> until, float seconds = 60)
+    {
+        run.Do("press 640 360");
+        int offset = 0;
+        float onPoint = 0;
+        string target = null;
+        for (var time = 0f; time < seconds; time += 1 / 30f)
+        {
+            var look = run.Do("wait 0.0333", "look");
+            var m = Regex.Match(look, @"player: (\w+) health (\S+) .* at (\S+),(\S+) velocity (\S+),(\S+)");
+            if (until(look) || !m.Success || m.Groups[1].Value == "Dying")
+            {
+                return look;
+            }
+            if (m.Groups[1].Value != "OnPoint")
+            {
+                onPoint = time;
+                continue;
+            }
+            float health = F(m, 2), x = F(m, 3), y = F(m, 4), vx = F(m, 5), vy = F(m, 6), wait = time - onPoint;
+            var held = Regex.Match(look, @"point: \w+ at (\S+),(\S+) radius \d+ held");
+            float rx = held.Success ? x - F(held, 1) : 0, ry = held.Success ? y - F(held, 2) : 0, r2 = rx * rx + ry * ry;
+            var steady = held.Success && Math.Pow(rx * vx + ry * vy, 2) < 0.02 * r2 * (vx * vx + vy * vy);
+            var swing = steady ? (rx * vy - ry * vx) / r2 * 0.02 : 0; // the swing goes on for a physics step
+            var targets = new[] { 0, -0.12, 0.12 }.SelectMany(turn => new[] { 154, 0 }.Select(push => Flight(look,
+                x - rx + Turn(rx, ry, swing).Item1, y - ry + Turn(rx, ry, swing).Item2, Turn(vx, vy, swing + turn), push))).ToArray();
+            var seen = targets.Distinct().Count() == 1 || wait > 5 || health < 25 ? targets[0] : null;
+            var sure = seen == target;
+            target = seen;
+            var t = Regex.Match(seen ?? "", @"point: (\w+) at (\S+),(\S+) ");
+            // Forward and not far down (on the bonus stage the next point: no skipping); any forward point after a while.
+            var next = Regex.Matches(look, @"point: \w+ at (\S+),\S+ radius \d+$", RegexOptions.Multiline).Cast<Match>().Select(p => F(p, 1)).Where(px => px > x + 60).DefaultIfEmpty(0).Min();
+            if (sure && steady && t.Success && F(t, 2) > x + 60 && (wait > 3 || health < 40
+                || (t.Groups[1].Value == "Portal" || F(t, 3) >= y - 150) && (F(t, 2) <= next || !look.Contains("plateau True"))))
+            {
+                run.Do("release", "press 640 360");
+                offset = 0;
+            }
+            else if ((vx >= 0 ? 100 : -100) != offset)
+            {
+                run.Do("drag " + ((vx >= 0 ? 100 : -100) - offset) + " 0");
+                offset = vx >= 0 ? 100 : -100;
+            }
+        }
+        return run.Do("look");
+    }
+
+    // The first point line reached if the finger is lifted now; null if none before the bottom line (200 below the lowest point ahead).
+    private static string Flight(string look, float x, float y, Tuple<float, float> v, float push)
+    {
+        var points = Regex.Matches(look, @"point: (\w+) at (\S+),(\S+) radius (\d+)$", RegexOptions.Multiline).Cast<Match>().ToArray();
+        var bottom = points.Where(p => F(p, 2) > x - 200).Select(p => F(p, 3) - F(p, 4) - 230).DefaultIfEmpty(-1e6f).Min();
+        float speed = Math.Max(1, (float)Math.Sqrt(v.Item1 * v.Item1 + v.Item2 * v.Item2)), vx = v.Item1 * (1 + push / speed), vy = v.Item2 * (1 + push / speed);
+        for (var t = 0f; t < 3 && y > bottom; t += 0.02f)
+        {
+            vy -= 840 * 0.02f;
+            speed = (float)Math.Sqrt(vx * vx + vy * vy);
+            var k = Math.Min(1 - 0.28f * 0.02f, 760 / speed); // air drag, top speed
+            x += (vx *= k) * 0.02f;
+            y += (vy *= k) * 0.02f;
+            var reached = points.FirstOrDefault(p => Math.Pow(x - F(p, 2), 2) + Math.Pow(y - F(p, 3), 2) <= Math.Pow(F(p, 4) + (p.Groups[1].Value == "Portal" ? 30 : 48), 2));
+            if (reached != null)
+            {
+                return reached.Value;
+            }
+        }
+        return null;
+    }
+
+    private static Tuple<float, float> Turn(float x, float y, double angle)
+    {
+        return Tuple.Create((float)(x * Math.Cos(angle) - y * Math.Sin(angle)), (float)(x * Math.Sin(angle) + y * Math.Cos(angle)));
+    }
+
+    private static float F(Match m, int group)
+    {
+        return float.Parse(m.Groups[group].Value, CultureInfo.InvariantCulture);
+    }
+
+    private static string Window(string look)
+    {
+        return Label(look, "windows");
+    }
+
+    // The text after the line's start ("windows", a label under UI/Windows/), or null when not shown.
+    private static string Label(string look, string start)
+    {
+        var line = look.Split('\n').FirstOrDefault(l => l.StartsWith(start + ": ") || l.StartsWith("label UI/Windows/" + start + ": "));
+        return line == null ? null : line.Substring(line.IndexOf(": ") + 2);
+    }
+
+    private static GameRun Failed(params string[] prefs)
+    {
+        var run = Start("Level 1", prefs);
+        Fall(run);
+        return run;
+    }
+
+    [Fact]
+    public void TheTaskShowsOnTheHudWithItsCountAndTextAndCountsDown()
+    {
+        Assert.Contains("TaskContainer/CompleteCountLabel/Label: 5", _seen["start"]);
+        Assert.Contains("TaskContainer/Detail/Label: ^CBBBBBBFFCatch ^CFFFFFFFF5^CBBBBBBFF waypoints", _seen["start"]);
+        Assert.Contains("task: CollectPoints 5 done 0", _seen["start"]);
+        Assert.Contains("TaskContainer/CompleteCountLabel/Label: 4", _seen["counted"]);
+    }
+
+    [Fact]
+    public void CompletingTheTaskGivesAStarFlashesAndUnlocksThePlateau()
+    {
+        Assert.Contains("task status: Blank,TaskStatusComplete", _seen["task done"]);
+        Assert.Contains("TaskContainer/CompleteCountLabel/Label: 0", _seen["task done"]);
+        // Unlocked, the plateau's first point is one to catch (locked, it is the portal, as on level 2 below).
+        Assert.Matches("player: OnPoint .* plateau True stars 1 ", _seen["plateau"]);
+    }
+
+    [Fact]
+    public void ThePlateauIsABonusStageWithItsOwnTask()
+    {
+        Assert.Contains("task: CollectPlateauPoints 3 done 1", _seen["plateau"]);
+        Assert.Contains("TaskContainer/Detail/Label: ^CBBBBBBFFCatch ^CFFFFFFFF3^CBBBBBBFF bonus stage points", _seen["plateau"]);
+        Assert.Contains("task status: Blank,TaskStatusBonusStage", _seen["plateau"]);
+    }
+
+    [Fact]
+    public void ThePortalCompletesTheLevelWithAStarForItAndOneForEachTaskSaved()
+    {
+        Assert.Matches("player: .* level 0 plateau True stars 3 ", _seen["portal"]);
+        Assert.Contains("log: Analytics: CompleteLevel 0 3", _seen["portal"]);
+        Assert.Contains("stars 6 bought False", _seen["portal"]);
+        Assert.Contains("levels 3,3,0,", _seen["portal"]);
+    }
+
+    [Fact]
+    public void TheSuccessWindowCountsTheScoreUpAndShowsHighScoreClearAndUnlocked()
+    {
+        var score = Regex.Match(_seen["portal"], @" score (\d+) ").Groups[1].Value;
+        Assert.InRange(int.Parse(Label(_seen["counting"], Result + "ScoreLabel")), 1, int.Parse(score) - 1);
+        Assert.Equal(score, Label(_seen["result"], Result + "ScoreLabel"));
+        Assert.Equal(score, Label(_seen["result"], Result + "HighScoreLabel"));
+        Assert.Equal("Level 1 clear", Label(_seen["result"], Result + "LevelClearBackground/LevelClearLabel"));
+        Assert.Equal("New levels unlocked!", Label(_seen["result"], Result + "LevelsUnlockedBackground/LevelsUnlockedLabel"));
+    }
+
+    [Fact]
+    public void NextPlaysTheNextLevelWhichEndsAtItsLockedPortal()
+    {
+        Assert.Contains("windows: TutorialWindow", _seen["next"]);
+        Assert.Matches("player: OnPoint .* score 0 combo 0 level 1 plateau False stars 0 ", _seen["next"]);
+        Assert.Contains("task: DoDashes 3 done 0", _seen["next"]);
+        Assert.Matches("player: .* level 1 plateau False stars 1 ", _seen["portal 2"]);
+        Assert.Contains("log: Analytics: CompleteLevel 1 1", _seen["portal 2"]);
+        Assert.Equal("Level 2 clear", Label(_seen["result 2"], Result + "LevelClearBackground/LevelClearLabel"));
+        Assert.Null(Label(_seen["result 2"], Result + "LevelsUnlockedBackground/LevelsUnlockedLabel"));
+        Assert.Contains("stars 6 bought", _seen["result 2"]); // 1 star does not replace the 3 saved for level 2
+    }
+
+    [Fact]
+    public void RestartAfterSuccessReplaysTheLevel()
+    {
+        Assert.Matches("player: OnPoint .* score 0 combo 0 level 1 plateau False stars 0 ", _seen["restart"]);
+        Assert.Equal("", Window(_seen["restart"]));
+    }
+
+    [Fact]
+    public void DyingShowsTheFailedWindowWithScoreAndRevives()
+    {
+        var look = Fall(Start("Level 1"));
+        Assert.Contains("log: Analytics: FailLevel 0 0 False", look);
+        Assert.Equal("Level 1 Failed", Label(look, Result + "LevelFailedBackground/LevelFailedLabel"));
+        Assert.Equal("0", Label(look, Result + "ScoreLabel"));
+        Assert.Equal("3", Label(look, Result + "ReviveCountLabel"));
+        Assert.Contains("log: Ads: ShowBanner", look); // not bought
+        Assert.DoesNotContain("ShowFullScreen", look);
+    }
+
+    [Fact]
+    public void ReviveSpendsAReviveAndGoesOnFromTheRevivePoint()
+    {
+        var run = Start("Level 1");
+        var x = Regex.Match(Play(run, look => look.Contains(" done 3")), @"player: .* at (\d+),");
+        run.Do("release", "wait 4");
+        var revived = run.Do("click " + Result + "ReviveButton", "wait 1", "look");
+        Assert.Contains("log: Analytics: ReviveLevel 0", revived);
+        Assert.Contains("settings: revives 2 ", revived);
+        Assert.Equal("", Window(revived));
+        var at = Regex.Match(revived, @"player: OnPoint .* level 0 plateau False stars 0 at (\d+),");
+        Assert.InRange(F(at, 1), 100, F(x, 1)); // a point passed before, not the start
+    }
+
+    [Fact]
+    public void RestartAfterFailurePlaysTheLevelAgain()
+    {
+        var look = Failed().Do("click " + Result + "RestartButton", "wait 1", "look");
+        Assert.Matches("player: OnPoint .* score 0 combo 0 level 0 plateau False stars 0 at -", look);
+        Assert.Contains("settings: revives 3 ", look);
+    }
+
+    [Theory]
+    [InlineData("TutorialButton", "AnimatedTutorialWindow")] // level 1 has a tutorial
+    [InlineData("LevelsButton", "LevelSelectWindow")]
+    public void TutorialAndLevelsShowTheirWindows(string button, string window)
+    {
+        Assert.Equal(window, Window(Failed().Do("click " + Result + button, "wait 2", "look")));
+    }
+
+    [Fact]
+    public void StoreOpensTheStoreAndBackReturns()
+    {
+        var run = Failed();
+        var look = run.Do("click " + Result + "StoreButton", "wait 1", "look");
+        Assert.Equal("StoreWindow", Window(look));
+        Assert.Contains("log: Ads: HideBanner", look);
+        Assert.Equal("LevelResultWindow", Window(run.Do("key Escape", "wait 1", "look")));
+    }
+
+    [Fact]
+    public void AFullScreenAdComesWithEveryFourthFailurePastTheFirstLevel()
+    {
+        var run = Start("Level 4", "s KnownTutorials Basic,Dash,Combo,Task,Health");
+        for (var fail = 1; fail <= 4; fail++)
+        {
+            var look = Fall(run);
+            Assert.Contains("log: Ads: ShowBanner", look);
+            Assert.Equal(fail == 4, look.Contains("log: Ads: ShowFullScreen"));
+            Assert.Contains("nothing to click", run.Do("click " + Result + "TutorialButton")); // no tutorial level
+            run.Do("click " + Result + "RestartButton", "wait 1");
+        }
+    }
+
+    [Fact]
+    public void ReviveIsRefusedWithoutRevivesOrWithoutAPointToGoOnFrom()
+    {
+        var look = Failed("i Revives 0").Do("click " + Result + "ReviveButton", "wait 1", "look");
+        Assert.Equal("StoreWindow", Window(look));
+        Assert.Contains("settings: revives 0 ", look);
+
+        look = Failed().Do("click " + Result + "ReviveButton", "wait 1", "look"); // fell from the start point: starts again
+        Assert.DoesNotContain("ReviveLevel", look);
+        Assert.Contains("settings: revives 3 ", look);
+        Assert.Matches("player: OnPoint .* score 0 combo 0 level 0 plateau False stars 0 at -", look);
+    }
+
+    [Fact]
+    public void StarsAreKeptAtTheirBestSetsUnlockByTotalStarsAndHighScoresStayAtTheBest()
+    {
+        var run = new GameRun();
+        Func<string, object[], object[]> call = (method, args) => args.Concat(new[] { run.Call("Settings", method, args) }).ToArray();
+        Func<int, int, bool> complete = (level, stars) => (bool)call("CompleteLevel", new object[] { level, stars, false, false })[2];
+        Assert.False(complete(0, 2));
+        Assert.False(complete(0, 1));
+        Assert.False(complete(1, 3));
+        Assert.True(complete(0, 3)); // 6 stars: the second set
+        Assert.Contains("levels 3,3,0,0,0,0,0,0,0,0", run.Do("look"));
+        Assert.False(complete(2, 3)); // 9 stars
+        for (var level = 3; level < 10; level++)
+        {
+            Assert.False(complete(level, 3)); // the third set (18) lies past the list's 10 levels
+        }
+        Assert.Equal(30, run.Call("Settings", "get_StarCount"));
+
+        Assert.Equal(new object[] { 0, 100, true, 100 }, call("UpdateHighScore", new object[] { 0, 100, false }));
+        Assert.Equal(new object[] { 0, 50, false, 100 }, call("UpdateHighScore", new object[] { 0, 50, false }));
+    }
+
+    [Fact]
+    public void NextGoesToTheLevelListForALockedSetAndToTheLocationsAfterTheLastLevel()
+    {
+        Assert.Contains(" level 1 ", _seen["next"]); // an open set: the next level is played
+        foreach (var next in new[] { Tuple.Create(4, "LevelSelectWindow"), Tuple.Create(9, "LocationSelectWindow") })
+        {
+            var run = Start("Level 1");
+            Play(run, look => look.Contains("windows: LevelResultWindow"));
+            // A test's own call: the level just cleared counts as level 5 (the next set needs 6 stars) or as the last
+            // level, which the helper cannot play through.
+            var player = run.Call("Game", "get_Player");
+            player.GetType().GetProperty("LevelIndex").SetValue(player, next.Item1);
+            var look = run.Do("wait 9", "click " + Result + "NextLevelButton", "wait 2", "look");
+            Assert.Equal(next.Item2, Window(look));
+        }
+    }
+}
