@@ -208,7 +208,6 @@ public class Session
                 _output.AppendLine("task status: " + string.Join(",", status.GetComponentsInChildren<tk2dSprite>().Select(s => s.CurrentSprite.name)));
             }
             // The points on the screen to catch or enter, and the one held.
-            var camera = WorldCamera.Instance.transform.position;
             foreach (var point in World.Points.Where(p => (p.IsCatchable || p.Style == WaypointStyle.Portal || p == player.Point)
                 && p.gameObject.activeInHierarchy && p.transform.position.x > camera.x - p.Radius && p.transform.position.x < camera.x + WorldCamera.Width + p.Radius))
             {
