@@ -7,11 +7,6 @@ public static class ArrayExtensions
         return array == null || array.Length == 0;
     }
 
-    public static bool Contains<T>(this T[] array, T value)
-    {
-        return Array.IndexOf(array, value) >= 0;
-    }
-
     /// <summary>
     /// value.In(a, b, c): value is one of the given values.
     /// </summary>

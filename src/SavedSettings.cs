@@ -190,7 +190,7 @@ public static class Settings
 
     #region Load and save
 
-    public static void Load()
+    private static void Load()
     {
         Revives = PlayerPrefs.GetInt(RevivesKey, StartRevives);
         IsGameBought = PlayerPrefs.GetInt(IsGameBoughtKey, 0) != 0;
@@ -251,8 +251,7 @@ public static class Settings
 
     #region Event handlers
 
-    // A restore reports each restored SKU through PurchaseCompleted too; RestorePurchasesCompleted alone
-    // tells nothing about what was bought, so it changes nothing here.
+    // RestorePurchasesCompleted tells nothing about what was bought, so only PurchaseCompleted grants.
     private static void BillingUtility_PurchaseCompleted(string sku, bool isSuccess)
     {
         if (!isSuccess)

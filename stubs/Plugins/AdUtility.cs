@@ -34,7 +34,6 @@ public static class AdUtility
     public static void ShowFullScreen()
     {
         Debug.Log("Ads: ShowFullScreen");
-        FullScreenAdFinished = ServiceEvents.Live(FullScreenAdFinished);
         if (FullScreenAdFinished != null)
         {
             FullScreenAdFinished();

@@ -15,7 +15,6 @@ public static class BillingUtility
     {
         Debug.Log("Billing: Purchase " + sku);
         bool paid = Answer();
-        PurchaseCompleted = ServiceEvents.Live(PurchaseCompleted);
         if (PurchaseCompleted != null)
         {
             PurchaseCompleted(sku, paid);
@@ -26,7 +25,6 @@ public static class BillingUtility
     {
         Debug.Log("Billing: RestorePurchases");
         bool paid = Answer();
-        RestorePurchasesCompleted = ServiceEvents.Live(RestorePurchasesCompleted);
         if (RestorePurchasesCompleted != null)
         {
             RestorePurchasesCompleted(paid);
@@ -54,7 +52,6 @@ public static class BillingUtility
 
         _answerNotSupported = false;
         Debug.Log("Billing: not supported");
-        BillingNotSupported = ServiceEvents.Live(BillingNotSupported);
         if (BillingNotSupported != null)
         {
             BillingNotSupported();
