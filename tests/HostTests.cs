@@ -1,0 +1,29 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class HostTests
+{
+    [Fact]
+    public void TheReadmeExampleReachesALevelAndPlaysIt()
+    {
+        var readme = File.ReadAllLines(Path.Combine(System.AppContext.BaseDirectory, "../../../../README.md"));
+        var example = readme.SkipWhile(line => !line.StartsWith("same result every time. Example"))
+            .SkipWhile(line => !line.StartsWith("    ")).TakeWhile(line => line.StartsWith("    ")).Select(line => line.Trim()).ToArray();
+
+        var output = new GameRun().Do(example);
+
+        Assert.DoesNotContain("Exception", output);
+        Assert.Contains("player: OnPoint health 100 score 145 combo 1 level 0 plateau False stars 1", output);
+    }
+
+    [Fact]
+    public void UnknownCommandsAndMissingObjectsAreAnsweredNotFatal()
+    {
+        var run = new GameRun();
+        Assert.Contains("unknown command: jump", run.Do("jump"));
+        Assert.StartsWith("nothing to click at MainWindow/Background", run.Do("click MainWindow/Background"));
+        Assert.StartsWith("bad number in: wait soon", run.Do("wait soon"));
+        Assert.Equal("windows: LicenseWindow", run.Look("windows:"));
+    }
+}
