@@ -23,7 +23,7 @@ public static class Scene
         { "Lightning", new Vector2(16, 90) }, { "Shell", new Vector2(120, 120) }, { "Bounds", new Vector2(200, 200) },
         { "Center", new Vector2(40, 40) }, { "Stand", new Vector2(16, 30) }, { "Connector", new Vector2(16, 16) },
         { "Screen", new Vector2(1280, 720) }, { "Button", new Vector2(120, 60) }, { "LevelItem", new Vector2(120, 120) },
-        { "AtlasTile", new Vector2(256, 256) },
+        { "AtlasTile", new Vector2(256, 256) }, { "Wind", new Vector2(100, 240) },
     };
 
     public static void Build()
@@ -102,6 +102,10 @@ public static class Scene
             typeof(Bee), typeof(Bug), typeof(Jellyfish), typeof(Salamander), typeof(Spider), typeof(Swarm), typeof(HpBoost), typeof(Shield),
             typeof(SpeedBonus), typeof(LandBonus), typeof(ReviveBonus), typeof(Puzzle1), typeof(Puzzle2), typeof(Puzzle3),
         }.Select(type => Fill((WorldObject)Add(type, _assets, type.Name))).ToArray();
+        foreach (var windObject in world.ObjectPrefabs.OfType<WindObject>())
+        {
+            Sprite(windObject.Wind, "Wind");
+        }
     }
 
     private static Waypoint BuildWaypoint(Type type)
@@ -118,6 +122,29 @@ public static class Scene
             {
                 collider.gameObject.AddComponent<BlowingCollisionRedirector>().Receiver = sector;
             }
+            sector.Rotator = Rotator(sector, sector.Colliders);
+        }
+        if (point is WaypointRotating rotating)
+        {
+            rotating.HalfBoundsContainer = Add<Transform>(rotating.transform, "HalfBoundsContainer");
+            rotating.BoundsInternalLeft = Sprite(Add<tk2dSprite>(rotating.HalfBoundsContainer, "BoundsInternalLeft"), "Bounds");
+            rotating.BoundsInternalRight = Sprite(Add<tk2dSprite>(rotating.HalfBoundsContainer, "BoundsInternalRight"), "Bounds");
+            rotating.Rotator = Rotator(rotating, rotating.HalfBoundsContainer);
+        }
+        // The bumper and the rail: sprite, capsule and redirector on the part the rotator turns.
+        if (point is WaypointPinball pinball)
+        {
+            pinball.BoundsInternalAnimator = Add<tk2dSpriteAnimator>(pinball.transform, "BoundsInternal");
+            pinball.BoundsCollider = pinball.BoundsInternalAnimator.gameObject.AddComponent<CapsuleCollider>();
+            pinball.BoundsInternalAnimator.gameObject.AddComponent<PinballCollisionRedirector>().Receiver = pinball;
+            pinball.Rotator = Rotator(pinball, pinball.BoundsInternalAnimator.transform);
+        }
+        if (point is WaypointRailway railway)
+        {
+            railway.BoundsInternalAnimator = Add<tk2dSpriteAnimator>(railway.transform, "BoundsInternal");
+            railway.BoundsCollider = (CapsuleCollider)Trigger(railway.BoundsInternalAnimator.gameObject.AddComponent<CapsuleCollider>());
+            railway.BoundsInternalAnimator.gameObject.AddComponent<RailwayCollisionRedirector>().Receiver = railway;
+            railway.Rotator = Rotator(railway, railway.BoundsInternalAnimator.transform);
         }
         Fill(point);
         Sprite(point.Center, "Center");
@@ -129,21 +156,18 @@ public static class Scene
             Sprite(regular.BoundsExternal, "Bounds");
             Sprite(regular.BoundsInternal, "Bounds");
         }
-        var rotating = point as WaypointRotating;
-        if (rotating != null)
-        {
-            Sprite(rotating.BoundsInternalLeft, "Bounds");
-            Sprite(rotating.BoundsInternalRight, "Bounds");
-        }
         if (point is WaypointSticky sticky)
         {
             Trigger(sticky.StickyCollider);
         }
-        if (point is WaypointRailway railway)
-        {
-            Trigger(railway.BoundsCollider);
-        }
         return point;
+    }
+
+    private static WaypointRotator Rotator(Waypoint point, Transform rotatingObject)
+    {
+        var rotator = Add<WaypointRotator>(point.transform, "Rotator");
+        rotator.RotatingObject = rotatingObject;
+        return Fill(rotator);
     }
 
     private static void BuildSound()
@@ -272,7 +296,7 @@ public static class Scene
         var window = Add<LevelResultWindow>(windows, "LevelResultWindow");
         Action<string, object> set = (name, value) => typeof(LevelResultWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, value);
         set("_droidParticles", Many<ParticleSystem>(window.transform, "DroidParticles", 3));
-        set("_inactiveDroids", Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3));
+        set("_inactiveDroids", Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3).Select(d => Sprite(d, "DroidPlaceholder")).ToArray());
         set("_activeDroids", Many<tk2dSprite>(window.transform, "ActiveDroid", 3));
         set("_colorableSprites", new tk2dBaseSprite[0]);
         set("_colorableLabels", new tk2dTextMesh[0]);

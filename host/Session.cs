@@ -157,13 +157,19 @@ public class Session
         if (player != null && player.gameObject.activeInHierarchy)
         {
             _output.AppendLine(string.Format(CultureInfo.InvariantCulture,
-                "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0} velocity {9:0},{10:0}",
+                "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0} velocity {9:0},{10:0}{11}",
                 player.State, player.Health, player.Score, player.Combo, player.LevelIndex, player.IsLevelPlateau, player.StarCount,
-                player.transform.position.x, player.transform.position.y, player.rigidbody.velocity.x, player.rigidbody.velocity.y));
+                player.transform.position.x, player.transform.position.y, player.rigidbody.velocity.x, player.rigidbody.velocity.y,
+                player.Point == null ? "" : string.Format(CultureInfo.InvariantCulture, " on {0} {1:0},{2:0}", player.Point.Style,
+                    player.Point.transform.position.x, player.Point.transform.position.y)));
             if (player.Task != null)
             {
                 _output.AppendLine(string.Format("task: {0} {1} done {2}", player.Task.Type, player.Task.Count, player.TaskCompleteCount));
             }
+            var objects = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(WorldObject)).Cast<WorldObject>()
+                .Where(o => o.gameObject.activeInHierarchy && o.collider != null && o.collider.enabled && Math.Abs(o.transform.position.x - player.transform.position.x) < 1500)
+                .Select(o => string.Format(CultureInfo.InvariantCulture, "{0} {1:0},{2:0}", o.Type, o.transform.position.x, o.transform.position.y));
+            _output.AppendLine("objects: " + string.Join(" ", objects));
         }
         _output.AppendLine(string.Format(
             "settings: revives {0} stars {1} bought {2} music {3} sfx {4} vibration {5} location {6} tutorials {7} levels {8}",

@@ -135,6 +135,10 @@ public abstract class WaypointBlowing: WaypointRegular
 
     private void HandleCollision(Collider other)
     {
+        if (other.attachedRigidbody != Game.Player.rigidbody)
+        {
+            return;
+        }
         HandleCollisionWithPlayer();
     }
 

@@ -73,9 +73,9 @@ public class WaypointSticky : WaypointRegular
         StickyCollider.radius = Radius + Consts.Waypoint.StickyZoneLength;
     }
 
-    void HandleCollision()
+    void HandleCollision(Collider other)
     {
-        if (Game.Player.State != PlayerState.InAir)
+        if (other.attachedRigidbody != Game.Player.rigidbody || Game.Player.State != PlayerState.InAir)
         {
             return;
         }
@@ -85,11 +85,11 @@ public class WaypointSticky : WaypointRegular
 
     void OnTriggerEnter(Collider other)
     {
-        HandleCollision();
+        HandleCollision(other);
     }
 
     void OnTriggerStay(Collider other)
     {
-        HandleCollision();
+        HandleCollision(other);
     }
 }

@@ -369,12 +369,13 @@ public class World : SingletonBehaviour<World>
 
     private IEnumerable<int> GenerateObjectsEnumerator()
     {
+        var minX = Math.Max(_minObjectX, (int)Camera.localPosition.x);
         foreach (var pair in _pendingObjects)
         {
             var objIndex = pair.Value.Objects.Count - 1;
             while (objIndex >= 0)
             {
-                var result = GenerateObject(pair.Value.Objects[objIndex], _mainLineIndex, _minObjectX, pair.Value);
+                var result = GenerateObject(pair.Value.Objects[objIndex], _mainLineIndex, minX, pair.Value);
                 if (result)
                 {
                     pair.Value.Objects.RemoveAt(objIndex);
@@ -395,7 +396,7 @@ public class World : SingletonBehaviour<World>
         {
             if (_mainLineStep % settings.Frequency == 0)
             {
-                if (GenerateObject(settings, _mainLineIndex, _minObjectX, null))
+                if (GenerateObject(settings, _mainLineIndex, minX, null))
                     ResetLineStyles(_lines[settings.GenrationLines[0]]);
             }
 

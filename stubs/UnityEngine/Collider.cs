@@ -17,7 +17,7 @@ namespace UnityEngine
         internal bool IsLive { get { return !_destroyed && !_destroyPending && m_Enabled && !gameObject._destroyPending && gameObject.activeInHierarchy; } }
 
         /// <summary>Rigidbody on this object or the nearest parent.</summary>
-        internal Rigidbody attachedRigidbody
+        public Rigidbody attachedRigidbody
         {
             get
             {
