@@ -178,9 +178,11 @@ public class Session
         if (player != null && player.gameObject.activeInHierarchy)
         {
             _output.AppendLine(string.Format(CultureInfo.InvariantCulture,
-                "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0} velocity {9:0},{10:0}",
+                "player: {0} health {1:0} score {2} combo {3} level {4} plateau {5} stars {6} at {7:0},{8:0} velocity {9:0},{10:0}{11}",
                 player.State, player.Health, player.Score, player.Combo, player.LevelIndex, player.IsLevelPlateau, player.StarCount,
-                player.transform.position.x, player.transform.position.y, player.rigidbody.velocity.x, player.rigidbody.velocity.y));
+                player.transform.position.x, player.transform.position.y, player.rigidbody.velocity.x, player.rigidbody.velocity.y,
+                player.Point == null ? "" : string.Format(CultureInfo.InvariantCulture, " on {0} {1:0},{2:0}", player.Point.Style,
+                    player.Point.transform.position.x, player.Point.transform.position.y)));
             var world = SingletonBehaviour<World>.Instance;
             var camera = world.Camera.position;
             var points = World.Points.Where(p => p.gameObject.activeInHierarchy).ToList();
@@ -214,6 +216,10 @@ public class Session
                 _output.AppendLine(string.Format(CultureInfo.InvariantCulture, "point: {0} at {1:0},{2:0} radius {3}{4}",
                     point.Style, point.transform.position.x, point.transform.position.y, point.Radius, point == player.Point ? " held" : ""));
             }
+            var objects = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(WorldObject)).Cast<WorldObject>()
+                .Where(o => o.gameObject.activeInHierarchy && o.collider != null && o.collider.enabled && Math.Abs(o.transform.position.x - player.transform.position.x) < 1500)
+                .Select(o => string.Format(CultureInfo.InvariantCulture, "{0} {1:0},{2:0}", o.Type, o.transform.position.x, o.transform.position.y));
+            _output.AppendLine("objects: " + string.Join(" ", objects));
         }
         var toggles = SingletonBehaviour<SettingsWindow>.Instance;
         if (toggles.gameObject.activeInHierarchy)
