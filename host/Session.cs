@@ -209,13 +209,6 @@ public class Session
             {
                 _output.AppendLine("task status: " + string.Join(",", status.GetComponentsInChildren<tk2dSprite>().Select(s => s.CurrentSprite.name)));
             }
-            // The points on the screen to catch or enter, and the one held.
-            foreach (var point in World.Points.Where(p => (p.IsCatchable || p.Style == WaypointStyle.Portal || p == player.Point)
-                && p.gameObject.activeInHierarchy && p.transform.position.x > camera.x - p.Radius && p.transform.position.x < camera.x + WorldCamera.Width + p.Radius))
-            {
-                _output.AppendLine(string.Format(CultureInfo.InvariantCulture, "point: {0} at {1:0},{2:0} radius {3}{4}",
-                    point.Style, point.transform.position.x, point.transform.position.y, point.Radius, point == player.Point ? " held" : ""));
-            }
             var objects = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(WorldObject)).Cast<WorldObject>()
                 .Where(o => o.gameObject.activeInHierarchy && o.collider != null && o.collider.enabled && Math.Abs(o.transform.position.x - player.transform.position.x) < 1500)
                 .Select(o => string.Format(CultureInfo.InvariantCulture, "{0} {1:0},{2:0}", o.Type, o.transform.position.x, o.transform.position.y));

@@ -90,7 +90,7 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
                 continue;
             }
             float health = F(m, 2), x = F(m, 3), y = F(m, 4), vx = F(m, 5), vy = F(m, 6), wait = time - onPoint;
-            var held = Regex.Match(look, @"point: \w+ at (\S+),(\S+) radius \d+ held");
+            var held = Regex.Match(look, @"player: .* on \w+ (\S+),(\S+)");
             float rx = held.Success ? x - F(held, 1) : 0, ry = held.Success ? y - F(held, 2) : 0, r2 = rx * rx + ry * ry;
             var steady = held.Success && Math.Pow(rx * vx + ry * vy, 2) < 0.02 * r2 * (vx * vx + vy * vy);
             var swing = steady ? (rx * vy - ry * vx) / r2 * 0.02 : 0; // the swing goes on for a physics step
@@ -101,7 +101,7 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
             target = seen;
             var t = Regex.Match(seen ?? "", @"point: (\w+) at (\S+),(\S+) ");
             // Forward and not far down (on the bonus stage the next point: no skipping); any forward point after a while.
-            var next = Regex.Matches(look, @"point: \w+ at (\S+),\S+ radius \d+$", RegexOptions.Multiline).Cast<Match>().Select(p => F(p, 1)).Where(px => px > x + 60).DefaultIfEmpty(0).Min();
+            var next = Regex.Matches(Points(look), @"point: \w+ at (\S+),\S+ radius \d+$", RegexOptions.Multiline).Cast<Match>().Select(p => F(p, 1)).Where(px => px > x + 60).DefaultIfEmpty(0).Min();
             if (sure && steady && t.Success && F(t, 2) > x + 60 && (wait > 3 || health < 40
                 || (t.Groups[1].Value == "Portal" || F(t, 3) >= y - 150) && (F(t, 2) <= next || !look.Contains("plateau True"))))
             {
@@ -117,10 +117,19 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
         return run.Do("look");
     }
 
+    // The points on the screen to catch or enter (the portal), one "point: <Style> at x,y radius r" line each.
+    private static string Points(string look)
+    {
+        var line = look.Split('\n').FirstOrDefault(l => l.StartsWith("points: ")) ?? "";
+        return string.Join("\n", Regex.Matches(line, @"(\w+) (\S+),(\S+) r(\d+)( off)?").Cast<Match>()
+            .Where(p => !p.Groups[5].Success || p.Groups[1].Value == "Portal")
+            .Select(p => string.Format("point: {0} at {1},{2} radius {3}", p.Groups[1], p.Groups[2], p.Groups[3], p.Groups[4])));
+    }
+
     // The first point line reached if the finger is lifted now; null if none before the bottom line (200 below the lowest point ahead).
     private static string Flight(string look, float x, float y, Tuple<float, float> v, float push)
     {
-        var points = Regex.Matches(look, @"point: (\w+) at (\S+),(\S+) radius (\d+)$", RegexOptions.Multiline).Cast<Match>().ToArray();
+        var points = Regex.Matches(Points(look), @"point: (\w+) at (\S+),(\S+) radius (\d+)$", RegexOptions.Multiline).Cast<Match>().ToArray();
         var bottom = points.Where(p => F(p, 2) > x - 200).Select(p => F(p, 3) - F(p, 4) - 230).DefaultIfEmpty(-1e6f).Min();
         float speed = Math.Max(1, (float)Math.Sqrt(v.Item1 * v.Item1 + v.Item2 * v.Item2)), vx = v.Item1 * (1 + push / speed), vy = v.Item2 * (1 + push / speed);
         for (var t = 0f; t < 3 && y > bottom; t += 0.02f)
