@@ -32,6 +32,39 @@ public sealed class GameRun
 
     public string SettingsFolder { get; private set; }
 
+    /// <summary>A new settings folder holding these saved PlayerPrefs lines ("type key value").</summary>
+    public static string Folder(params string[] prefs)
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllLines(Path.Combine(folder, "PlayerPrefs.txt"), prefs.Select(line => line.Replace(' ', '\t')));
+        return folder;
+    }
+
+    /// <summary>The saved PlayerPrefs lines ("type key value").</summary>
+    public string Prefs()
+    {
+        return File.ReadAllText(Path.Combine(SettingsFolder, "PlayerPrefs.txt")).Replace('\t', ' ');
+    }
+
+    public GameRun ToMainMenu()
+    {
+        Do("click LicenseWindow/AcceptButton", "wait 1.5");
+        return this;
+    }
+
+    public GameRun ToLocations()
+    {
+        ToMainMenu().Do("click MainWindow/Background", "wait 2");
+        return this;
+    }
+
+    public GameRun ToLevels()
+    {
+        ToLocations().Do("click Location0/ShipPart", "wait 2");
+        return this;
+    }
+
     /// <summary>Types the commands, one a line; returns everything printed.</summary>
     public string Do(params string[] commands)
     {

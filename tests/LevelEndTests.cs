@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -41,11 +40,7 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
     // A level from the list, the player hanging on its start point; saved settings lines "type key value" first.
     private static GameRun Start(string item, params string[] prefs)
     {
-        var folder = Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        File.WriteAllLines(Path.Combine(folder, "PlayerPrefs.txt"), prefs.Concat(new[] { "i IsWatchedBasicTutorial 1" }).Select(line => line.Replace(' ', '\t')));
-        var run = new GameRun(folder);
-        run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 2", "click Location0/ShipPart", "wait 2");
+        var run = new GameRun(GameRun.Folder(prefs.Concat(new[] { "i IsWatchedBasicTutorial 1" }).ToArray())).ToLevels();
         Ready(run, "click LevelSelectWindow/Items/" + item);
         return run;
     }

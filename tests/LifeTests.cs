@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -37,7 +36,7 @@ public class LifeTests
     [Fact]
     public void SavedProgressSurvivesQuittingAndStartingAgain()
     {
-        var folder = Folder("s\tLevelStars\t0:3,1:3,2:2", "s\tLevelHighScores\t0:420", "s\tUnlockedNotPlayedLevelSets\t1", "i\tRevives\t5");
+        var folder = GameRun.Folder("s LevelStars 0:3,1:3,2:2", "s LevelHighScores 0:420", "s UnlockedNotPlayedLevelSets 1", "i Revives 5");
         var run = new GameRun(folder);
         run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click UI/SettingsButton", "wait 0.5", "click SettingsWindow/MusicControl",
             "click SettingsWindow/TutorialButton", "click TutorialWindow/SkipButton", "click MainWindow/Background", "wait 1", "press", "drag -400 0", "release", "wait 1", "quit");
@@ -53,12 +52,12 @@ public class LifeTests
     [Fact]
     public void PausingTheApplicationSavesAndOpensThePauseWindowWhilePlaying()
     {
-        var run = new GameRun(Folder("i\tLocationIndex\t1"));
+        var run = new GameRun(GameRun.Folder("i LocationIndex 1"));
         run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 1", "press", "drag 400 0", "release", "wait 1",
             "click Location0/ShipPart", "wait 1", "click LevelSelectWindow/Items/Level 1", "key Escape", "wait 0.2");
-        Assert.Contains("i\tLocationIndex\t1", Prefs(run));
+        Assert.Contains("i LocationIndex 1", run.Prefs());
         run.Do("pause");
-        Assert.Contains("i\tLocationIndex\t0", Prefs(run));
+        Assert.Contains("i LocationIndex 0", run.Prefs());
         Assert.Equal("windows: PauseWindow", run.Look("windows:"));
         run.Do("resume");
         Assert.Equal("windows: PauseWindow", run.Look("windows:"));
@@ -69,9 +68,9 @@ public class LifeTests
     {
         var run = new GameRun();
         run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 1", "press", "drag -400 0", "release", "wait 1");
-        Assert.Contains("i\tLocationIndex\t0", Prefs(run));
+        Assert.Contains("i LocationIndex 0", run.Prefs());
         Assert.Contains("log: Analytics: TrackStartEnd False", run.Do("quit"));
-        Assert.Contains("i\tLocationIndex\t1", Prefs(run));
+        Assert.Contains("i LocationIndex 1", run.Prefs());
     }
 
     [Fact]
@@ -149,21 +148,4 @@ public class LifeTests
         Assert.Equal(true, again.Call("Settings", "get_IsWatchedBasicTutorial"));
         Assert.Equal("1", string.Join(",", ((System.Collections.IEnumerable)again.Call("Settings", "get_UnlockedNotPlayedLevelSets")).Cast<object>()));
     }
-
-    #region Helpers
-
-    private static string Folder(params string[] prefs)
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        File.WriteAllLines(Path.Combine(folder, "PlayerPrefs.txt"), prefs);
-        return folder;
-    }
-
-    private static string Prefs(GameRun run)
-    {
-        return File.ReadAllText(Path.Combine(run.SettingsFolder, "PlayerPrefs.txt"));
-    }
-
-    #endregion // Helpers
 }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -24,7 +23,7 @@ public class MenuTests
     [Fact]
     public void MainMenuGoesToTheLocationSelectAndBackQuits()
     {
-        var run = ToMainMenu(new GameRun());
+        var run = new GameRun().ToMainMenu();
         run.Do("click MainWindow/Background", "wait 1");
         var look = run.Do("look");
         Assert.Contains("windows: LocationSelectWindow", look);
@@ -34,14 +33,14 @@ public class MenuTests
         Assert.Contains("label " + Locations + "Location0/Detail/StarsLabel: 0 / 30", look);
         Assert.Contains("locations: ships ShipHull1,ShipLab1,ShipFactory1 new levels 0,0,0 dots 3 page 0", look);
 
-        run = ToMainMenu(new GameRun());
+        run = new GameRun().ToMainMenu();
         Assert.Contains("log: Analytics: TrackStartEnd False", run.Do("key Escape"));
     }
 
     [Fact]
     public void LocationSelectScrollsByDragAndGoesBackOrToTheStore()
     {
-        var run = ToLocations(new GameRun());
+        var run = new GameRun().ToLocations();
         run.Do("press", "drag -400 0", "release", "wait 1");
         Assert.Contains("location 1 ", run.Look("settings:"));
         Assert.EndsWith("page 1", run.Look("locations:"));
@@ -60,7 +59,7 @@ public class MenuTests
     [Fact]
     public void ALocationOpensItsLevelListAndEscapeGoesBack()
     {
-        var run = ToLocations(new GameRun());
+        var run = new GameRun().ToLocations();
         run.Do("click Location0/ShipPart", "wait 1");
         var look = run.Do("look");
         Assert.Contains("label UI/Windows/LevelSelectWindow/HeaderLabel: Command Center", look);
@@ -77,7 +76,7 @@ public class MenuTests
     [Fact]
     public void ALevelStartsOnThePlayersStartPoint()
     {
-        var run = ToLocations(new GameRun());
+        var run = new GameRun().ToLocations();
         run.Do("click Location0/ShipPart", "wait 1", "click LevelSelectWindow/Items/Level 1", "wait 0.5");
         Assert.Equal("windows: AnimatedTutorialWindow", run.Look("windows:"));
         run.Do("key Escape", "wait 0.2");
@@ -92,10 +91,10 @@ public class MenuTests
     [Fact]
     public void SavedProgressShowsStarsNewLevelsRepairedShipAndStartsALevelWithoutTutorial()
     {
-        var run = ToLocations(WithProgress("0:3,1:3,2:3,3:3,4:3,5:3", "s\tUnlockedNotPlayedLevelSets\t1", "s\tKnownTutorials\tDash,Combo"));
+        var run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:3,2:3,3:3,4:3,5:3", "s UnlockedNotPlayedLevelSets 1", "s KnownTutorials Dash,Combo")).ToLocations();
         Assert.Contains("label " + Locations + "Location0/Detail/StarsLabel: 18 / 30", run.Do("look"));
         Assert.Equal("locations: ships ShipHull2,ShipLab1,ShipFactory1 new levels 1,0,0 dots 3 page 0", run.Look("locations:"));
-        Assert.Contains("s\tVisibleShipStates\t1,0,0", File.ReadAllText(Path.Combine(run.SettingsFolder, "PlayerPrefs.txt")));
+        Assert.Contains("s VisibleShipStates 1,0,0", run.Prefs());
 
         run.Do("wait 3", "click Location0/ShipPart", "wait 1");
         var look = run.Do("look");
@@ -110,13 +109,13 @@ public class MenuTests
     [Fact]
     public void SetsAreLockedUntilTheirStarCountAndALockedLevelOpensTheOffer()
     {
-        var run = ToLevels(WithProgress("0:3,1:2"));
+        var run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:2")).ToLevels();
         Assert.Contains("label " + Items + "Set 2: 5 / 6", run.Do("look"));
         Assert.Equal("level item " + Items + "Level 6: stars 0 locked", run.Look("level item " + Items + "Level 6:"));
         run.Do("click LevelSelectWindow/Items/Level 6");
         Assert.Equal("windows: LevelSelectWindow, OfferWindow", run.Look("windows:"));
 
-        run = ToLevels(WithProgress("0:3,1:3"));
+        run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:3")).ToLevels();
         Assert.DoesNotContain("Set 2:", run.Do("look"));
         Assert.Equal("level item " + Items + "Level 6: stars 0", run.Look("level item " + Items + "Level 6:"));
     }
@@ -124,13 +123,13 @@ public class MenuTests
     [Fact]
     public void StarsAreShownPerLocationAndRepairTheShipByTheTotal()
     {
-        var run = ToLocations(WithProgress("0:3,1:3,2:3,3:3,4:3,5:2", "s\tVisibleShipStates\t0,0,0", "i\tLocationIndex\t2"));
+        var run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:3,2:3,3:3,4:3,5:2", "s VisibleShipStates 0,0,0", "i LocationIndex 2")).ToLocations();
         var look = run.Do("look");
         Assert.Contains("StarsLabel: 17 / 30", look);
         Assert.Contains("Location1/Detail/StarsLabel: 0 / 0", look);
         Assert.Equal("locations: ships ShipHull1,ShipLab1,ShipFactory1 new levels 0,0,0 dots 3 page 2", run.Look("locations:"));
 
-        run = ToLocations(WithProgress("0:3,1:3,2:3,3:3,4:3,5:3,9:3", "i\tLocationIndex\t2"));
+        run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:3,2:3,3:3,4:3,5:3,9:3", "i LocationIndex 2")).ToLocations();
         Assert.Contains("Location0/Detail/StarsLabel: 21 / 30", run.Do("look"));
         Assert.Equal("locations: ships ShipHull2,ShipLab1,ShipFactory1 new levels 0,0,0 dots 3 page 0", run.Look("locations:"));
         run.Do("wait 4");
@@ -138,40 +137,9 @@ public class MenuTests
         run.Do("click Location2/ShipPart", "wait 1");
         Assert.Equal("label UI/Windows/LevelSelectWindow/HeaderLabel: Engine Bay", run.Look("label UI/Windows/LevelSelectWindow/HeaderLabel:"));
 
-        run = ToLocations(WithProgress("0:3,1:3,2:3,3:3,4:3,5:3", "s\tVisibleShipStates\t1,0,0"));
+        run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:3,2:3,3:3,4:3,5:3", "s VisibleShipStates 1,0,0")).ToLocations();
         Assert.StartsWith("locations: ships ShipHull2,ShipLab1,ShipFactory1", run.Look("locations:"));
         run.Do("click Location0/ShipPart", "wait 1");
         Assert.Equal("windows: LevelSelectWindow", run.Look("windows:"));
     }
-
-    #region Helpers
-
-    /// <summary>A run on a settings folder holding the level stars ("level:stars,...") and other PlayerPrefs lines.</summary>
-    private static GameRun WithProgress(string levelStars, params string[] lines)
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "atw-tests", System.Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        File.WriteAllLines(Path.Combine(folder, "PlayerPrefs.txt"), new[] { "s\tLevelStars\t" + levelStars }.Concat(lines));
-        return new GameRun(folder);
-    }
-
-    private static GameRun ToMainMenu(GameRun run)
-    {
-        run.Do("click LicenseWindow/AcceptButton", "wait 1.5");
-        return run;
-    }
-
-    private static GameRun ToLocations(GameRun run)
-    {
-        ToMainMenu(run).Do("click MainWindow/Background", "wait 1");
-        return run;
-    }
-
-    private static GameRun ToLevels(GameRun run)
-    {
-        ToLocations(run).Do("click Location0/ShipPart", "wait 1");
-        return run;
-    }
-
-    #endregion // Helpers
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using Xunit;
 
 /// <summary>Issue 13: pause, settings and tutorials.</summary>
@@ -8,31 +7,10 @@ public class OptionsTests
 {
     private const string Tutorial = "label UI/Windows/TutorialWindow/";
 
-    /// <summary>A run on a settings folder holding the given PlayerPrefs lines ("type key value", ';' between lines).</summary>
-    internal static GameRun Start(string prefs = "")
-    {
-        var folder = Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "PlayerPrefs.txt"), prefs.Replace(' ', '\t').Replace(';', '\n'));
-        return new GameRun(folder);
-    }
-
-    internal static GameRun ToLocations(GameRun run)
-    {
-        run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 2");
-        return run;
-    }
-
-    internal static GameRun ToLevels(GameRun run)
-    {
-        ToLocations(run).Do("click Location0/ShipPart", "wait 2");
-        return run;
-    }
-
     /// <summary>Level 0 (its tutorial already watched), playing.</summary>
     private static GameRun PlayLevel0()
     {
-        var run = ToLevels(Start("i IsWatchedBasicTutorial 1"));
+        var run = new GameRun(GameRun.Folder("i IsWatchedBasicTutorial 1")).ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 1", "click AnimatedTutorialWindow/PlayButton", "wait 1");
         return run;
     }
@@ -81,7 +59,7 @@ public class OptionsTests
         Assert.Equal("windows: PauseWindow", run.Look("windows:"));
 
         // not in the menus
-        run = ToLocations(Start());
+        run = new GameRun().ToLocations();
         run.Do("pause", "resume");
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
     }
@@ -120,7 +98,7 @@ public class OptionsTests
     [Fact]
     public void TogglesChangeTheirSpritesTakeEffectAndAreSavedAndReadBack()
     {
-        var run = Start();
+        var run = new GameRun();
         run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click UI/SettingsButton", "wait 0.5");
         run.Do("click SettingsWindow/MusicControl", "click SettingsWindow/SfxControl", "click SettingsWindow/VibrationControl");
         var look = run.Do("look");
@@ -140,7 +118,7 @@ public class OptionsTests
     [Fact]
     public void TutorialButtonShowsEveryTutorialAndReturnsToTheMainMenu()
     {
-        var run = Start();
+        var run = new GameRun();
         run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click UI/SettingsButton", "wait 0.5", "click SettingsWindow/TutorialButton");
         var look = run.Do("look");
         Assert.Contains("windows: TutorialWindow", look);
@@ -171,7 +149,7 @@ public class OptionsTests
     [Fact]
     public void Level1ShowsTheDashTutorialAndMarksItKnown()
     {
-        var run = ToLevels(Start());
+        var run = new GameRun().ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 2");
         var look = run.Do("look");
         Assert.Contains("windows: TutorialWindow", look);
@@ -186,7 +164,7 @@ public class OptionsTests
     [Fact]
     public void TutorialsShowAgainAfterTwoDeathsAndEarlierUnknownOnesFirst()
     {
-        var run = ToLevels(Start());
+        var run = new GameRun().ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 2", "click TutorialWindow/NextButton");
         Assert.Contains("windows: \n", DieAndRestart(run).Replace("\r", ""));
         run.Do("click UI/GameUI/PauseButton", "click PauseWindow/RestartButton");
@@ -196,7 +174,7 @@ public class OptionsTests
         Assert.Contains(Tutorial + "DetailLabel: Swipe in the air to dash.", look);
 
         // level 5 (index 5), with 6 stars and Dash and Combo known: the unknown Task first, then its own Health
-        run = ToLevels(Start("s LevelStars 0:3,1:3;s KnownTutorials Dash,Combo"));
+        run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:3", "s KnownTutorials Dash,Combo")).ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 6");
         Assert.Contains(Tutorial + "DetailLabel: Every level has a task.", run.Do("look"));
         run.Do("click TutorialWindow/NextButton", "click TutorialWindow/NextButton");
@@ -210,7 +188,7 @@ public class OptionsTests
     [Fact]
     public void AnimatedTutorialShowsPlayAfter12SecondsOrAtOnceWhenWatched()
     {
-        var run = ToLevels(Start());
+        var run = new GameRun().ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 1", "wait 13");
         Assert.Equal("windows: AnimatedTutorialWindow", run.Look("windows:"));
         Assert.DoesNotContain("PlayButton", run.Do("look"));
@@ -221,7 +199,7 @@ public class OptionsTests
 
         // watched (saved): shown again after two restarts, its Play button at once
         run = new GameRun(run.SettingsFolder);
-        ToLevels(run).Do("click LevelSelectWindow/Items/Level 1");
+        run.ToLevels().Do("click LevelSelectWindow/Items/Level 1");
         Assert.Contains("PlayButton/Label: Play", run.Do("look"));
         run.Do("click AnimatedTutorialWindow/PlayButton", "click UI/GameUI/PauseButton", "click PauseWindow/RestartButton");
         Assert.Equal("windows: ", run.Look("windows:"));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -200,12 +199,8 @@ public class PlayTests
 
         public Person(bool dashKnown = false)
         {
-            var folder = Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "PlayerPrefs.txt"), "i\tIsWatchedBasicTutorial\t1\n" + (dashKnown ? "s\tKnownTutorials\tDash\n" : ""));
-            Run = new GameRun(folder);
-            Run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 2", "click Location0/ShipPart", "wait 2",
-                "click LevelSelectWindow/Items/Level 1", "wait 1");
+            Run = new GameRun(GameRun.Folder("i IsWatchedBasicTutorial 1", dashKnown ? "s KnownTutorials Dash" : "")).ToLevels();
+            Run.Do("click LevelSelectWindow/Items/Level 1", "wait 1");
             Do("click AnimatedTutorialWindow/PlayButton");
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -13,7 +12,7 @@ using Xunit;
 public class SpecialTests
 {
     // Stars on levels 1-5 open the second level set; known tutorials start the levels without them.
-    private const string Progress = "s\tLevelStars\t0:3,1:3,2:3,3:3,4:3\ns\tKnownTutorials\tBasic,Dash,Combo,Task,Health\ni\tIsWatchedBasicTutorial\t1\n";
+    private static readonly string[] Progress = { "s LevelStars 0:3,1:3,2:3,3:3,4:3", "s KnownTutorials Basic,Dash,Combo,Task,Health", "i IsWatchedBasicTutorial 1" };
 
     [Fact]
     public void RotatingAndSectorPointsAreCaught()
@@ -124,7 +123,7 @@ public class SpecialTests
         Assert.Contains("log: Vibrate", droid.Log.ToString());
 
         // Vibration off: the same hit, nothing vibrates.
-        droid = new Droid(10, Progress + "i\tIsVibrationOn\t0\n");
+        droid = new Droid(10, "i IsVibrationOn 0");
         droid.Hops("111111111");
         droid.Hop(1);
         Assert.Contains(droid.Pairs(), p => p.Item2.Health < p.Item1.Health - 30);
@@ -209,14 +208,10 @@ public class SpecialTests
         public readonly List<string> Trace = new List<string>();
         public Sample Now;
 
-        public Droid(int level, string prefs = Progress)
+        public Droid(int level, params string[] prefs)
         {
-            var folder = Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "PlayerPrefs.txt"), prefs);
-            _run = new GameRun(folder);
-            Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 2", "click Location0/ShipPart", "wait 2",
-                "click LevelSelectWindow/Items/Level " + level, "wait 2", "click TutorialWindow/NextButton", "wait 0.5", "click TutorialWindow/NextButton", "wait 1");
+            _run = new GameRun(GameRun.Folder(Progress.Concat(prefs).ToArray())).ToLevels();
+            Do("click LevelSelectWindow/Items/Level " + level, "wait 2", "click TutorialWindow/NextButton", "wait 0.5", "click TutorialWindow/NextButton", "wait 1");
         }
 
         public string Do(params string[] commands)

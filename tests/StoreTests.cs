@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 /// <summary>Issue 14: store, offer, rate us and messages.</summary>
@@ -9,7 +8,7 @@ public class StoreTests
 
     private static GameRun StoreFromLocations(string prefs = "")
     {
-        var run = OptionsTests.ToLocations(OptionsTests.Start(prefs));
+        var run = new GameRun(GameRun.Folder(prefs.Split(';'))).ToLocations();
         run.Do("click LocationSelectWindow/StoreButton");
         return run;
     }
@@ -17,7 +16,7 @@ public class StoreTests
     /// <summary>Level 0 failed: the player falls from the start point; the failed-level window is done animating.</summary>
     private static GameRun FailedLevel(string prefs)
     {
-        var run = OptionsTests.ToLevels(OptionsTests.Start("i IsWatchedBasicTutorial 1;" + prefs));
+        var run = new GameRun(GameRun.Folder(("i IsWatchedBasicTutorial 1;" + prefs).Split(';'))).ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 1", "click AnimatedTutorialWindow/PlayButton", "wait 0.5", "press", "wait 0.1", "release", "wait 8");
         Assert.Equal("windows: LevelResultWindow", run.Look("windows:"));
         return run;
@@ -26,7 +25,7 @@ public class StoreTests
     [Fact]
     public void StoreFromTheLocationSelectShowsPacksPricesAndGoesBack()
     {
-        var run = OptionsTests.ToLocations(OptionsTests.Start());
+        var run = new GameRun().ToLocations();
         Assert.Contains("log: Analytics: changeScreen StoreWindow", run.Do("click LocationSelectWindow/StoreButton"));
         var look = run.Do("look");
         Assert.Contains("windows: LocationSelectWindow, StoreWindow", look);
@@ -106,7 +105,7 @@ public class StoreTests
     [Fact]
     public void OfferOnALockedLevelShowsCountAndPriceBuysAndNotOnceBought()
     {
-        var run = OptionsTests.ToLevels(OptionsTests.Start());
+        var run = new GameRun().ToLevels();
         Assert.Contains("log: Analytics: changeScreen OfferWindow", run.Do("click LevelSelectWindow/Items/Level 6"));
         var look = run.Do("look");
         Assert.Contains("windows: LevelSelectWindow, OfferWindow", look);
@@ -129,7 +128,7 @@ public class StoreTests
     [Fact]
     public void OfferBackAndEscapeCloseIt()
     {
-        var run = OptionsTests.ToLevels(OptionsTests.Start());
+        var run = new GameRun().ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 6", "click OfferWindow/BackButton");
         Assert.Equal("windows: LevelSelectWindow", run.Look("windows:"));
         run.Do("click LevelSelectWindow/Items/Level 7", "key Escape");
@@ -144,20 +143,15 @@ public class StoreTests
     [InlineData("i RateReminderStartsLeft 0;i CanRate 0;s LevelStars 4:1", false)]
     public void RateUsShowsAfterTheLocationSelectWhenSettingsAllow(string prefs, bool shown)
     {
-        var run = OptionsTests.ToLocations(OptionsTests.Start(prefs));
+        var run = new GameRun(GameRun.Folder(prefs.Split(';'))).ToLocations();
         Assert.Equal(shown ? "windows: LocationSelectWindow, RateUsWindow" : "windows: LocationSelectWindow", run.Look("windows:"));
     }
 
     private static GameRun RateUs()
     {
-        var run = OptionsTests.ToLocations(OptionsTests.Start("i RateReminderStartsLeft 1;s LevelStars 4:1"));
+        var run = new GameRun(GameRun.Folder("i RateReminderStartsLeft 1", "s LevelStars 4:1")).ToLocations();
         Assert.Equal("windows: LocationSelectWindow, RateUsWindow", run.Look("windows:"));
         return run;
-    }
-
-    private static string Prefs(GameRun run)
-    {
-        return File.ReadAllText(Path.Combine(run.SettingsFolder, "PlayerPrefs.txt")).Replace('\t', ' ');
     }
 
     [Fact]
@@ -167,8 +161,8 @@ public class StoreTests
         Assert.Contains("log: OpenURL: market://details?id=com.example.aroundthewire", run.Do("click RateUsWindow/YesButton"));
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
         Assert.Contains("revives 6 ", run.Look("settings:"));
-        Assert.Contains("i CanRate 0", Prefs(run));
-        Assert.Contains("i Revives 6", Prefs(run));
+        Assert.Contains("i CanRate 0", run.Prefs());
+        Assert.Contains("i Revives 6", run.Prefs());
     }
 
     [Fact]
@@ -177,7 +171,7 @@ public class StoreTests
         var run = RateUs();
         run.Do("click RateUsWindow/SkipButton");
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
-        Assert.Contains("i CanRate 0", Prefs(run));
+        Assert.Contains("i CanRate 0", run.Prefs());
         Assert.Contains("revives 3 ", run.Look("settings:"));
     }
 
@@ -187,16 +181,16 @@ public class StoreTests
         var run = RateUs();
         run.Do("click RateUsWindow/LaterButton");
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
-        Assert.Contains("i RateReminderStartsLeft 3", Prefs(run));
+        Assert.Contains("i RateReminderStartsLeft 3", run.Prefs());
         run.Do("click LocationSelectWindow/MenuButton", "wait 1.5", "click MainWindow/Background", "wait 2");
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
         new GameRun(run.SettingsFolder);
         new GameRun(run.SettingsFolder);
-        run = OptionsTests.ToLocations(new GameRun(run.SettingsFolder));
+        run = new GameRun(run.SettingsFolder).ToLocations();
         Assert.Equal("windows: LocationSelectWindow, RateUsWindow", run.Look("windows:"));
         run.Do("key Escape"); // Back is Later
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
-        Assert.Contains("i RateReminderStartsLeft 3", Prefs(run));
+        Assert.Contains("i RateReminderStartsLeft 3", run.Prefs());
     }
 
     [Fact]
