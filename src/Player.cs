@@ -904,8 +904,6 @@ public class Player : CachedBehaviour, INotifyStateChanged<Player, PlayerState>
 		{
 			_landBonusTime = 0.01f;
 		}
-
-		HasReviveBonus = false;
 	}
 
 	private void AddStretchingLightning(Waypoint point)
