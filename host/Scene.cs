@@ -210,7 +210,7 @@ public static class Scene
         combo.LabelPrefabs = new[] { ComboLabelPrefab() };
         combo.Colors = new[] { new UICombo.ColorSettings { LabelTopColor = Color.white, LabelBottomColor = Color.white, External = Color.white, Middle = Color.white, Internal = Color.white, Flash = Color.white } };
         var dash = Fill(Add<DashUI>(gameUI.transform, "DashUI"));
-        typeof(DashUI).GetField("_dashItems", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dash, Many<tk2dSprite>(dash.transform, "DashItem", 3));
+        SetPrivate(dash, "_dashItems", Many<tk2dSprite>(dash.transform, "DashItem", 3));
         foreach (var type in new[] { typeof(TaskStatus), typeof(BonusUiEffect), typeof(ReviveUsedEffect), typeof(LowHpIndicator), typeof(GameScreenFlash) })
         {
             Fill(Add(type, gameUI.transform, type.Name));
@@ -295,7 +295,7 @@ public static class Scene
     private static void BuildLevelResultWindow(Transform windows)
     {
         var window = Add<LevelResultWindow>(windows, "LevelResultWindow");
-        Action<string, object> set = (name, value) => typeof(LevelResultWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, value);
+        Action<string, object> set = (name, value) => SetPrivate(window, name, value);
         set("_droidParticles", Many<ParticleSystem>(window.transform, "DroidParticles", 3));
         set("_inactiveDroids", Many<DroidReceiveDetail>(window.transform, "InactiveDroid", 3).Select(d => Sprite(d, "DroidPlaceholder")).ToArray());
         set("_activeDroids", Many<tk2dSprite>(window.transform, "ActiveDroid", 3));
@@ -303,7 +303,7 @@ public static class Scene
         set("_colorableLabels", new tk2dTextMesh[0]);
         Fill(window);
         // The stickers carry their labels.
-        Func<string, Transform> get = name => ((Component)typeof(LevelResultWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).transform;
+        Func<string, Transform> get = name => Private<Component>(window, name).transform;
         foreach (var sticker in new[] { "_reviveBonus", "_levelClearBackground", "_levelFailedBackground", "_levelsUnlockedBackground" })
         {
             get(sticker.Replace("Background", "") + "Label").parent = get(sticker);
@@ -313,7 +313,7 @@ public static class Scene
     private static void BuildStoreWindow(Transform windows)
     {
         var window = Add<StoreWindow>(windows, "StoreWindow");
-        Action<string, object> set = (name, value) => typeof(StoreWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, value);
+        Action<string, object> set = (name, value) => SetPrivate(window, name, value);
         set("_fullGameDetail", new[] { Add<Transform>(window.transform, "FullGameDetail").gameObject });
         set("_reviveDetails", new[] { 5, 15, 40 }.Select((count, i) => new StoreWindow.RevivePackDetail
         {
@@ -346,6 +346,11 @@ public static class Scene
     private static T Private<T>(object target, string name)
     {
         return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    private static void SetPrivate(object target, string name, object value)
+    {
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     private static void BuildTutorialWindow(Transform windows)
