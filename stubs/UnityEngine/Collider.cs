@@ -105,7 +105,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Rigidbody rigidbody { get; internal set; }
-        public Vector3 relativeVelocity { get; internal set; }
     }
 
     public static partial class Physics
@@ -120,7 +119,6 @@ namespace UnityEngine
         {
             public Kind Kind;
             public Collider A, B;
-            public Vector3 Relative;
         }
 
         /// <summary>
@@ -162,8 +160,7 @@ namespace UnityEngine
                         continue;
                     }
                     collisions[key] = true;
-                    Vector3 va = ra != null ? ra.velocity : Vector3.zero, vb = rb != null ? rb.velocity : Vector3.zero;
-                    if (!_collisions.ContainsKey(key)) contacts.Add(new Contact { Kind = Kind.Collision, A = a, B = b, Relative = va - vb });
+                    if (!_collisions.ContainsKey(key)) contacts.Add(new Contact { Kind = Kind.Collision, A = a, B = b });
                     float share = dynA && dynB ? 0.5f : 1f;
                     if (dynA) PushOut(ra, -normal, depth * share);
                     if (dynB) PushOut(rb, normal, depth * share);
@@ -183,8 +180,8 @@ namespace UnityEngine
                 if (contact.Kind == Kind.Collision)
                 {
                     Rigidbody ra = contact.A.attachedRigidbody, rb = contact.B.attachedRigidbody;
-                    SendTo(contact.A, ra, "OnCollisionEnter", new Collision { collider = contact.B, rigidbody = rb, relativeVelocity = contact.Relative });
-                    SendTo(contact.B, rb, "OnCollisionEnter", new Collision { collider = contact.A, rigidbody = ra, relativeVelocity = -contact.Relative });
+                    SendTo(contact.A, ra, "OnCollisionEnter", new Collision { collider = contact.B, rigidbody = rb });
+                    SendTo(contact.B, rb, "OnCollisionEnter", new Collision { collider = contact.A, rigidbody = ra });
                     continue;
                 }
                 string message = contact.Kind == Kind.Enter ? "OnTriggerEnter" : contact.Kind == Kind.Stay ? "OnTriggerStay" : "OnTriggerExit";

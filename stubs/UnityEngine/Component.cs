@@ -65,8 +65,6 @@ namespace UnityEngine
             Loop.Step(c);
             return c;
         }
-
-        public void StopAllCoroutines() { Loop.StopCoroutines(this); }
     }
 
     public class YieldInstruction

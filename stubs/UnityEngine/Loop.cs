@@ -370,7 +370,6 @@ namespace UnityEngine
 
         /// <summary>Scaled frame time; fixedDeltaTime inside FixedUpdate and physics messages.</summary>
         public static float deltaTime { get { return _inFixedStep ? fixedDeltaTime : _deltaTime; } }
-        public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; }
         public static float timeScale { get; set; }
         public static float time { get { return (float)(_inFixedStep ? _fixedTime : _time); } }
@@ -381,7 +380,7 @@ namespace UnityEngine
         internal static void Clear()
         {
             _time = _fixedTime = _realtime = 0;
-            _deltaTime = unscaledDeltaTime = 0f;
+            _deltaTime = 0f;
             _inFixedStep = false;
             frameCount = 0;
             fixedDeltaTime = 0.02f;
@@ -392,7 +391,6 @@ namespace UnityEngine
         {
             frameCount++;
             _realtime += Loop.FrameTime;
-            unscaledDeltaTime = Loop.FrameTime;
             _deltaTime = Loop.FrameTime * timeScale;
             _time += _deltaTime;
         }

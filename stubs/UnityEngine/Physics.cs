@@ -29,8 +29,6 @@ namespace UnityEngine
     {
         private static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", null, null, null, "PlayerBody", "PlayerBodyCollision" };
 
-        public int value;
-
         public static int NameToLayer(string layerName) { return Array.IndexOf(Names, layerName); }
     }
 
@@ -160,7 +158,6 @@ namespace UnityEngine
 
     public class Joint : Component
     {
-        public Rigidbody connectedBody;
         public Vector3 axis = Vector3.right;
         [SerializeField] private Vector3 _anchor;
         [NonSerialized] internal Vector2 _worldAnchor;

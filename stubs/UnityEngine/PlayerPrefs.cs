@@ -8,8 +8,8 @@ using System.Text;
 namespace UnityEngine
 {
     /// <summary>
-    /// File format, one entry a line: type letter (i int, f float, s string), a tab, the key, a tab, the value
-    /// (floats in invariant "R" form; "\\", "\t", "\n", "\r" escaped with a backslash in keys and values).
+    /// File format, one entry a line: type letter (i int, s string), a tab, the key, a tab, the value
+    /// ("\\", "\t", "\n", "\r" escaped with a backslash in keys and values).
     /// </summary>
     public static class PlayerPrefs
     {
@@ -26,12 +26,6 @@ namespace UnityEngine
             return Values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            object v;
-            return Values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             object v;
@@ -39,10 +33,7 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Values[key] = value; }
-        public static void SetFloat(string key, float value) { Values[key] = value; }
         public static void SetString(string key, string value) { Values[key] = value ?? ""; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
 
         public static void Save()
         {
@@ -54,8 +45,8 @@ namespace UnityEngine
             foreach (string key in keys)
             {
                 object v = Values[key];
-                string type = v is int ? "i" : v is float ? "f" : "s";
-                string value = v is float ? ((float)v).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(v, CultureInfo.InvariantCulture);
+                string type = v is int ? "i" : "s";
+                string value = Convert.ToString(v, CultureInfo.InvariantCulture);
                 text.Append(type).Append('\t').Append(Escape(key)).Append('\t').Append(Escape(value)).Append('\n');
             }
             File.WriteAllText(FilePath, text.ToString());
@@ -72,7 +63,6 @@ namespace UnityEngine
                 if (parts.Length != 3) continue;
                 string key = Unescape(parts[1]), value = Unescape(parts[2]);
                 if (parts[0] == "i") Values[key] = int.Parse(value, CultureInfo.InvariantCulture);
-                else if (parts[0] == "f") Values[key] = float.Parse(value, CultureInfo.InvariantCulture);
                 else Values[key] = value;
             }
         }

@@ -21,10 +21,6 @@ namespace UnityEngine
         public float endWidth = 1f;
     }
 
-    public class ParticleSystemRenderer : Renderer
-    {
-    }
-
     /// <summary>Plays for <see cref="duration"/> seconds of game time after Play; alive while playing.</summary>
     public class ParticleSystem : Component
     {
@@ -56,17 +52,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps the state it was told to play.</summary>
+    /// <summary>Keeps the normalized time it was told to play from.</summary>
     public class Animator : Behaviour
     {
-        [NonSerialized] private string _state;
         [NonSerialized] private float _normalizedTime;
-
-        public string stateName { get { return _state; } }
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            _state = stateName;
             _normalizedTime = normalizedTime;
         }
 
@@ -77,7 +69,7 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>Holds the clip, whether it is playing and the last one-shot clip.</summary>
+    /// <summary>Holds the clip and whether it is playing.</summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -85,13 +77,12 @@ namespace UnityEngine
         public bool loop;
         public bool mute;
         [NonSerialized] private bool _playing;
-        [NonSerialized] internal AudioClip _lastOneShot;
 
         public bool isPlaying { get { return _playing; } }
 
         public void Play() { _playing = true; }
         public void Stop() { _playing = false; }
         public void Pause() { _playing = false; }
-        public void PlayOneShot(AudioClip clip) { _lastOneShot = clip; }
+        public void PlayOneShot(AudioClip clip) { }
     }
 }

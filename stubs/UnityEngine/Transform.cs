@@ -114,10 +114,6 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public int childCount { get { return _children.Count; } }
-
-        public Transform GetChild(int index) { return _children[index]; }
-
         public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
     }
 }

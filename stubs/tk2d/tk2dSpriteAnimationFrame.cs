@@ -5,6 +5,4 @@ public class tk2dSpriteAnimationFrame
     public tk2dSpriteCollectionData spriteCollection;
     public int spriteId;
     public bool triggerEvent;
-    public string eventInfo = "";
-    public int eventInt;
 }

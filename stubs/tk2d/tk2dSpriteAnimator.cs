@@ -8,7 +8,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
     private tk2dSpriteAnimation library;
     [SerializeField]
     private int defaultClipId;
-    public bool playAutomatically;
 
     [NonSerialized]
     public Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip> AnimationCompleted;
@@ -30,12 +29,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
     {
         get { return library; }
         set { library = value; }
-    }
-
-    public int DefaultClipId
-    {
-        get { return defaultClipId; }
-        set { defaultClipId = value; }
     }
 
     public tk2dBaseSprite Sprite
@@ -132,14 +125,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
         _clipTime = currFrame % _currentClip.frames.Length;
         _shownStep = -1;
         ShowFrames();
-    }
-
-    private void Start()
-    {
-        if (playAutomatically)
-        {
-            Play(DefaultClip);
-        }
     }
 
     private void Update()

@@ -14,7 +14,6 @@ public class tk2dUIItem : MonoBehaviour
     public event Action OnDown;
     public event Action OnUp;
     public event Action OnClick;
-    public event Action OnRelease;
     public event Action<tk2dUIItem> OnClickUIItem;
 
     private bool IsLive
@@ -32,7 +31,7 @@ public class tk2dUIItem : MonoBehaviour
         _parentUIItem = newParentUIItem;
     }
 
-    // A press and release on the item: OnDown, then OnUp, OnClick, OnClickUIItem, OnRelease; a parent that
+    // A press and release on the item: OnDown, then OnUp, OnClick, OnClickUIItem; a parent that
     // registers presses from children gets the same events after the item.
     public void SimulateClick()
     {
@@ -71,11 +70,6 @@ public class tk2dUIItem : MonoBehaviour
         if (OnClickUIItem != null)
         {
             OnClickUIItem(this);
-        }
-
-        if (OnRelease != null)
-        {
-            OnRelease();
         }
     }
 }
