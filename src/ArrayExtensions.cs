@@ -7,9 +7,6 @@ public static class ArrayExtensions
         return array == null || array.Length == 0;
     }
 
-    /// <summary>
-    /// value.In(a, b, c): value is one of the given values.
-    /// </summary>
     public static bool In<T>(this T value, params T[] values)
     {
         return Array.IndexOf(values, value) >= 0;

@@ -29,7 +29,7 @@ public class Background : SingletonBehaviour<Background>
 
     public void Restart()
     {
-        var levelIndex = Game.Player.LevelIndex % World.Levels.Length;
+        var levelIndex = Game.Player.LevelIndex;
         var backTileIndexes = World.Levels[levelIndex].BackTileIndexes;
         var tileIndex = backTileIndexes.IsNullOrEmpty()
             ? Consts.LevelSet.GetByLevel(levelIndex).LocationIndex
@@ -84,13 +84,8 @@ public class Background : SingletonBehaviour<Background>
 
         var pos = transform.position;
         var camPos = SingletonBehaviour<World>.Instance.Camera.position;
-        pos.x = camPos.x - Repeat(camPos.x * Consts.Background.SpeedFromWorld, _tileSize.x);
-        pos.y = camPos.y - Repeat(camPos.y * Consts.Background.SpeedFromWorld, _tileSize.y);
+        pos.x = camPos.x - Mathf.Repeat(camPos.x * Consts.Background.SpeedFromWorld, _tileSize.x);
+        pos.y = camPos.y - Mathf.Repeat(camPos.y * Consts.Background.SpeedFromWorld, _tileSize.y);
         transform.position = pos;
-    }
-
-    private static float Repeat(float value, int length)
-    {
-        return value - (float)Math.Floor(value / length) * length;
     }
 }

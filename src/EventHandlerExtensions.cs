@@ -2,9 +2,6 @@ using System;
 
 public static class EventHandlerExtensions
 {
-    /// <summary>
-    /// Raises the event when it has handlers (the handler is a copy, so unsubscribing meanwhile is safe).
-    /// </summary>
     public static void InvokeThreadSafe(this EventHandler handler, object sender, EventArgs e)
     {
         if (handler != null)

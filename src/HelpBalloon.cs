@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// A hint balloon: a label on a sliced background sized to the text.
-/// </summary>
 public class HelpBalloon : CachedBehaviour
 {
     private const float AppearanceSpeed = 4f;
@@ -15,9 +12,6 @@ public class HelpBalloon : CachedBehaviour
     [NonSerialized]
     private float _lerp = 1f;
 
-    /// <summary>
-    /// Shows the text; unless immediate, the balloon pops in.
-    /// </summary>
     public void Show(string text, bool immediate)
     {
         gameObject.SetActive(true);

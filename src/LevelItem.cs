@@ -1,10 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// A level tile: its number within the location, 0-3 stars, and lock / new / coming-soon looks.
-/// Used in the level list, above the portal in the world and in the tutorial.
-/// </summary>
 public class LevelItem : CachedBehaviour
 {
     private static readonly Color AvailableColor = Color.white;
@@ -22,9 +18,6 @@ public class LevelItem : CachedBehaviour
     [NonSerialized]
     public int ActualLevelIndex;
 
-    /// <summary>
-    /// Prepares a fresh instance: an open level without stars.
-    /// </summary>
     public void Init()
     {
         Configure(0, false, false, true);

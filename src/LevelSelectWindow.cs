@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The levels of one location: a row of LevelItems per level set of the location (in set order), numbered
-/// within the location. Open levels start on a tap; locked ones open the offer.
-/// </summary>
 public class LevelSelectWindow : WindowSingletonBehaviour<LevelSelectWindow>
 {
     private const int ItemGap = 30;

@@ -10,9 +10,6 @@ public static class MathExtensions
         return (int)Math.Round(value, MidpointRounding.AwayFromZero);
     }
 
-    /// <summary>
-    /// min &lt;= value &lt;= max.
-    /// </summary>
     public static bool IsBetween(this float value, float min, float max)
     {
         return value >= min && value <= max;

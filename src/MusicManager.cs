@@ -74,8 +74,8 @@ public class MusicManager : SingletonBehaviour<MusicManager>
         }
         else
         {
-            var level = World.Levels[Game.Player.LevelIndex % World.Levels.Length];
-            Switch(LevelTracks[level.TrackIndex % LevelTracks.Length], Consts.Music.LevelTrackSwitchFadeOutTime, Consts.Music.LevelTrackSwitchFadeInTime);
+            var level = World.Levels[Game.Player.LevelIndex];
+            Switch(LevelTracks[level.TrackIndex], Consts.Music.LevelTrackSwitchFadeOutTime, Consts.Music.LevelTrackSwitchFadeInTime);
         }
     }
 

@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// A label that pops (scales up and back) when its value changes.
-/// </summary>
 public class PopupLabel : CachedBehaviour
 {
     private const float PopTime = 0.25f;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// The player's saved options and progress. Loaded from PlayerPrefs on first use, written by Save().
-/// </summary>
 public static class Settings
 {
     #region Defaults
@@ -13,7 +10,7 @@ public static class Settings
     public const int StartRevives = 3;
     public const int RateReminderStarts = 3;
 
-    #endregion // Defaults
+    #endregion
 
     #region PlayerPrefs keys
 
@@ -32,7 +29,7 @@ public static class Settings
     private const string LevelStarsKey = "LevelStars";
     private const string LevelHighScoresKey = "LevelHighScores";
 
-    #endregion // PlayerPrefs keys
+    #endregion
 
     private static Dictionary<int, int> _levelStars;
     private static int[] _starCountByLocation;
@@ -48,9 +45,6 @@ public static class Settings
 
     public static int Revives { get; set; }
 
-    /// <summary>
-    /// Set only by a paid purchase of StoreWindow.FullGameSku.
-    /// </summary>
     public static bool IsGameBought { get; private set; }
 
     public static bool CanRate { get; set; }
@@ -114,7 +108,7 @@ public static class Settings
         }
     }
 
-    #endregion // Properties
+    #endregion
 
     #region Progress
 
@@ -157,9 +151,6 @@ public static class Settings
         }
     }
 
-    /// <summary>
-    /// Returns the level's high score; a better score is stored (and saved) at once.
-    /// </summary>
     public static int UpdateHighScore(int levelIndex, int score, out bool isNewHighScore)
     {
         int highScore;
@@ -186,7 +177,7 @@ public static class Settings
         _starCountByLocation = null;
     }
 
-    #endregion // Progress
+    #endregion
 
     #region Load and save
 
@@ -247,7 +238,7 @@ public static class Settings
         return string.Join(",", dictionary.OrderBy(pair => pair.Key).Select(pair => pair.Key + ":" + pair.Value));
     }
 
-    #endregion // Load and save
+    #endregion
 
     #region Event handlers
 
@@ -281,5 +272,5 @@ public static class Settings
         Save();
     }
 
-    #endregion // Event handlers
+    #endregion
 }

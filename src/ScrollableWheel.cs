@@ -56,15 +56,12 @@ public class ScrollableWheel : CachedBehaviour
         }
     }
 
-    /// <summary>
-    /// Current rotation of the content in degrees (z).
-    /// </summary>
     public float ContentContainerOffset
     {
         get { return _startAngle + _value * _angleRange; }
     }
 
-    #endregion // Properties
+    #endregion
 
     /// <summary>
     /// Reads the items' placement around the content origin (call after moving them).
@@ -152,9 +149,6 @@ public class ScrollableWheel : CachedBehaviour
         ContentContainer.localEulerAngles = new Vector3(0f, 0f, ContentContainerOffset);
     }
 
-    /// <summary>
-    /// Angle of a point around the origin, clockwise from up, in degrees.
-    /// </summary>
     private static float GetAngle(Vector2 point)
     {
         return Mathf.Atan2(point.x, point.y) * Mathf.Rad2Deg;

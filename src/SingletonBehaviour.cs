@@ -51,5 +51,5 @@ public class SingletonBehaviour<T> : CachedBehaviour where T : CachedBehaviour
         action();
     }
 
-    #endregion // Delays
+    #endregion
 }

@@ -1,9 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 
-/// <summary>
-/// A list kept sorted by SortPosition (equal positions keep their insertion order); an item is held only once.
-/// </summary>
 public class SortedUniqueList<T> : IEnumerable<T> where T : CachedSortedBehaviour
 {
     private readonly List<T> _items;

@@ -51,7 +51,7 @@ public class SoundManager : SingletonBehaviour<SoundManager>
         UiSource.PlayOneShot(RepairClip);
     }
 
-    #endregion // UI sounds
+    #endregion
 
     #region Game sounds
 
@@ -127,7 +127,7 @@ public class SoundManager : SingletonBehaviour<SoundManager>
         }
     }
 
-    #endregion // Game sounds
+    #endregion
 
     #region Mute
 
@@ -167,7 +167,7 @@ public class SoundManager : SingletonBehaviour<SoundManager>
         }
     }
 
-    #endregion // Mute
+    #endregion
 
     private void Start()
     {

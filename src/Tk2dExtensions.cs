@@ -2,9 +2,6 @@ using UnityEngine;
 
 public static class Tk2dExtensions
 {
-    /// <summary>
-    /// Local bounds of the current sprite definition, without the sprite's scale.
-    /// </summary>
     public static Bounds GetBoundsNotScaled(this tk2dBaseSprite sprite)
     {
         var definition = sprite.CurrentSprite;

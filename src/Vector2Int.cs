@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// Integer 2D position (pixels). Conversions from float vectors round to the nearest int.
-/// </summary>
 [Serializable]
 public struct Vector2Int
 {

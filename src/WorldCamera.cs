@@ -94,7 +94,7 @@ public class WorldCamera : SingletonBehaviour<WorldCamera>
         }
     }
 
-    #endregion // Properties
+    #endregion
 
     public void UpdatePosition()
     {
