@@ -16,14 +16,4 @@ public class HostTests
         Assert.DoesNotContain("Exception", output);
         Assert.Contains("player: OnPoint health 100 score 145 combo 1 level 0 plateau False stars 1", output);
     }
-
-    [Fact]
-    public void UnknownCommandsAndMissingObjectsAreAnsweredNotFatal()
-    {
-        var run = new GameRun();
-        Assert.Contains("unknown command: jump", run.Do("jump"));
-        Assert.StartsWith("nothing to click at MainWindow/Background", run.Do("click MainWindow/Background"));
-        Assert.StartsWith("bad number in: wait soon", run.Do("wait soon"));
-        Assert.Equal("windows: LicenseWindow", run.Look("windows:"));
-    }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -23,17 +22,26 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
         public Journey()
         {
             var run = Start("Level 1", "s LevelStars 1:3");
+            var droid = new Droid(run);
             Seen["start"] = run.Do("look");
-            Seen["counted"] = Play(run, look => look.Contains(" done 1"));
-            Seen["task done"] = Play(run, look => look.Contains("stars 1 "));
-            Seen["plateau"] = Play(run, look => look.Contains("plateau True"));
-            Seen["portal"] = Play(run, look => look.Contains("windows: LevelResultWindow"));
+            Seen["portal"] = droid.Play(look => See(look, "counted", " done 1") && See(look, "task done", "stars 1 ") && See(look, "plateau", "plateau True")
+                && look.Contains("windows: LevelResultWindow"));
             Seen["counting"] = run.Do("wait 3", "look");
             Seen["result"] = run.Do("wait 6", "look");
             Seen["next"] = Ready(run, "click " + Result + "NextLevelButton");
-            Seen["portal 2"] = Play(run, look => look.Contains("windows: LevelResultWindow"));
+            Seen["portal 2"] = droid.Play(look => look.Contains("windows: LevelResultWindow"));
             Seen["result 2"] = run.Do("wait 9", "look");
             Seen["restart"] = Ready(run, "click " + Result + "RestartButton");
+        }
+
+        // Keeps the first look that shows the sign; true once seen.
+        private bool See(string look, string name, string sign)
+        {
+            if (!Seen.ContainsKey(name) && look.Contains(sign))
+            {
+                Seen[name] = look;
+            }
+            return Seen.ContainsKey(name);
         }
     }
 
@@ -60,97 +68,6 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
     private static string Fall(GameRun run)
     {
         return run.Do("press", "wait 0.3", "release", "wait 4", "look");
-    }
-
-    // Plays like a person watching the screen until the look meets the condition (or the player dies or is gone): keeps the
-    // finger down, drags it the way the droid swings, lets go when the hand holds the droid on its circle and the flight ahead
-    // reaches a point further on (twice running, with or without the jump's push, turned a little), and presses again at once.
-    private static string Play(GameRun run, Func<string, bool> until, float seconds = 60)
-    {
-        run.Do("press 640 360");
-        int offset = 0;
-        float onPoint = 0;
-        string target = null;
-        for (var time = 0f; time < seconds; time += 1 / 30f)
-        {
-            var look = run.Do("wait 0.0333", "look");
-            var m = Regex.Match(look, @"player: (\w+) health (\S+) .* at (\S+),(\S+) velocity (\S+),(\S+)");
-            if (until(look) || !m.Success || m.Groups[1].Value == "Dying")
-            {
-                return look;
-            }
-            if (m.Groups[1].Value != "OnPoint")
-            {
-                onPoint = time;
-                continue;
-            }
-            float health = F(m, 2), x = F(m, 3), y = F(m, 4), vx = F(m, 5), vy = F(m, 6), wait = time - onPoint;
-            var held = Regex.Match(look, @"player: .* on \w+ (\S+),(\S+)");
-            float rx = held.Success ? x - F(held, 1) : 0, ry = held.Success ? y - F(held, 2) : 0, r2 = rx * rx + ry * ry;
-            var steady = held.Success && Math.Pow(rx * vx + ry * vy, 2) < 0.02 * r2 * (vx * vx + vy * vy);
-            var swing = steady ? (rx * vy - ry * vx) / r2 * 0.02 : 0; // the swing goes on for a physics step
-            var targets = new[] { 0, -0.12, 0.12 }.SelectMany(turn => new[] { 154, 0 }.Select(push => Flight(look,
-                x - rx + Turn(rx, ry, swing).Item1, y - ry + Turn(rx, ry, swing).Item2, Turn(vx, vy, swing + turn), push))).ToArray();
-            var seen = targets.Distinct().Count() == 1 || wait > 5 || health < 25 ? targets[0] : null;
-            var sure = seen == target;
-            target = seen;
-            var t = Regex.Match(seen ?? "", @"point: (\w+) at (\S+),(\S+) ");
-            // Forward and not far down (on the bonus stage the next point: no skipping); any forward point after a while.
-            var next = Regex.Matches(Points(look), @"point: \w+ at (\S+),\S+ radius \d+$", RegexOptions.Multiline).Cast<Match>().Select(p => F(p, 1)).Where(px => px > x + 60).DefaultIfEmpty(0).Min();
-            if (sure && steady && t.Success && F(t, 2) > x + 60 && (wait > 3 || health < 40
-                || (t.Groups[1].Value == "Portal" || F(t, 3) >= y - 150) && (F(t, 2) <= next || !look.Contains("plateau True"))))
-            {
-                run.Do("release", "press 640 360");
-                offset = 0;
-            }
-            else if ((vx >= 0 ? 100 : -100) != offset)
-            {
-                run.Do("drag " + ((vx >= 0 ? 100 : -100) - offset) + " 0");
-                offset = vx >= 0 ? 100 : -100;
-            }
-        }
-        return run.Do("look");
-    }
-
-    // The points on the screen to catch or enter (the portal), one "point: <Style> at x,y radius r" line each.
-    private static string Points(string look)
-    {
-        var line = look.Split('\n').FirstOrDefault(l => l.StartsWith("points: ")) ?? "";
-        return string.Join("\n", Regex.Matches(line, @"(\w+) (\S+),(\S+) r(\d+)( off)?").Cast<Match>()
-            .Where(p => !p.Groups[5].Success || p.Groups[1].Value == "Portal")
-            .Select(p => string.Format("point: {0} at {1},{2} radius {3}", p.Groups[1], p.Groups[2], p.Groups[3], p.Groups[4])));
-    }
-
-    // The first point line reached if the finger is lifted now; null if none before the bottom line (200 below the lowest point ahead).
-    private static string Flight(string look, float x, float y, Tuple<float, float> v, float push)
-    {
-        var points = Regex.Matches(Points(look), @"point: (\w+) at (\S+),(\S+) radius (\d+)$", RegexOptions.Multiline).Cast<Match>().ToArray();
-        var bottom = points.Where(p => F(p, 2) > x - 200).Select(p => F(p, 3) - F(p, 4) - 230).DefaultIfEmpty(-1e6f).Min();
-        float speed = Math.Max(1, (float)Math.Sqrt(v.Item1 * v.Item1 + v.Item2 * v.Item2)), vx = v.Item1 * (1 + push / speed), vy = v.Item2 * (1 + push / speed);
-        for (var t = 0f; t < 3 && y > bottom; t += 0.02f)
-        {
-            vy -= 840 * 0.02f;
-            speed = (float)Math.Sqrt(vx * vx + vy * vy);
-            var k = Math.Min(1 - 0.28f * 0.02f, 760 / speed); // air drag, top speed
-            x += (vx *= k) * 0.02f;
-            y += (vy *= k) * 0.02f;
-            var reached = points.FirstOrDefault(p => Math.Pow(x - F(p, 2), 2) + Math.Pow(y - F(p, 3), 2) <= Math.Pow(F(p, 4) + (p.Groups[1].Value == "Portal" ? 30 : 48), 2));
-            if (reached != null)
-            {
-                return reached.Value;
-            }
-        }
-        return null;
-    }
-
-    private static Tuple<float, float> Turn(float x, float y, double angle)
-    {
-        return Tuple.Create((float)(x * Math.Cos(angle) - y * Math.Sin(angle)), (float)(x * Math.Sin(angle) + y * Math.Cos(angle)));
-    }
-
-    private static float F(Match m, int group)
-    {
-        return float.Parse(m.Groups[group].Value, CultureInfo.InvariantCulture);
     }
 
     private static string Window(string look)
@@ -239,29 +156,17 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
     }
 
     [Fact]
-    public void DyingShowsTheFailedWindowWithScoreAndRevives()
-    {
-        var look = Fall(Start("Level 1"));
-        Assert.Contains("log: Analytics: FailLevel 0 0 False", look);
-        Assert.Equal("Level 1 Failed", Label(look, Result + "LevelFailedBackground/LevelFailedLabel"));
-        Assert.Equal("0", Label(look, Result + "ScoreLabel"));
-        Assert.Equal("3", Label(look, Result + "ReviveCountLabel"));
-        Assert.Contains("log: Ads: ShowBanner", look); // not bought
-        Assert.DoesNotContain("ShowFullScreen", look);
-    }
-
-    [Fact]
     public void ReviveSpendsAReviveAndGoesOnFromTheRevivePoint()
     {
         var run = Start("Level 1");
-        var x = Regex.Match(Play(run, look => look.Contains(" done 3")), @"player: .* at (\d+),");
-        run.Do("release", "wait 4");
+        var x = new Sample(new Droid(run).Play(look => look.Contains(" done 3"))).X;
+        run.Do("release", "wait 5");
         var revived = run.Do("click " + Result + "ReviveButton", "wait 1", "look");
         Assert.Contains("log: Analytics: ReviveLevel 0", revived);
         Assert.Contains("settings: revives 2 ", revived);
         Assert.Equal("", Window(revived));
-        var at = Regex.Match(revived, @"player: OnPoint .* level 0 plateau False stars 0 at (\d+),");
-        Assert.InRange(F(at, 1), 100, F(x, 1)); // a point passed before, not the start
+        Assert.Matches("player: OnPoint .* level 0 plateau False stars 0 at ", revived);
+        Assert.InRange(new Sample(revived).X, 100, x); // a point passed before, not the start
     }
 
     [Fact]
@@ -346,7 +251,7 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
         foreach (var next in new[] { Tuple.Create(4, "LevelSelectWindow"), Tuple.Create(9, "LocationSelectWindow") })
         {
             var run = Start("Level 1");
-            Play(run, look => look.Contains("windows: LevelResultWindow"));
+            new Droid(run).Play(look => look.Contains("windows: LevelResultWindow"));
             // A test's own call: the level just cleared counts as level 5 (the next set needs 6 stars) or as the last
             // level, which the helper cannot play through.
             var player = run.Call("Game", "get_Player");

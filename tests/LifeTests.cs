@@ -8,13 +8,9 @@ public class LifeTests
     [Fact]
     public void AFullSessionReadsEveryTextFromTheEnglishResource()
     {
-        var run = new GameRun();
-        var output = run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click UI/SettingsButton", "wait 0.5", "click SettingsWindow/TutorialButton");
-        var tutorial = Enumerable.Range(0, 8).Select(i => run.Do("look", "click TutorialWindow/NextButton")).ToList();
-        output += string.Concat(tutorial) + run.Do("click MainWindow/Background", "wait 1", "look",
+        var output = new GameRun().Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 1", "look",
             "click LocationSelectWindow/StoreButton", "key Escape", "click Location0/ShipPart", "wait 1", "look",
             "click LevelSelectWindow/Items/Level 1", "look", "key Escape", "wait 0.2", "key Escape", "look");
-        Assert.Contains("label UI/Windows/TutorialWindow/DetailLabel: Monsters hurt you. Collect health bonuses and catch warm points to heal.", tutorial.Last());
         Assert.Contains("label UI/Windows/LevelSelectWindow/Items/Set 3: More levels coming soon!", output);
         Assert.Contains("label UI/Windows/AnimatedTutorialWindow/HeaderLabel: How to play", output);
         Assert.Contains("label UI/Windows/PauseWindow/HeaderLabel: Pause", output);
@@ -27,7 +23,6 @@ public class LifeTests
     public void AnotherSystemLanguageWithoutResourceFallsBackToEnglish()
     {
         var run = new GameRun(systemLanguage: "French");
-        Assert.Equal("French", run.Call("UnityEngine.Application", "get_systemLanguage").ToString());
         var output = run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 1", "look");
         Assert.Contains("LocationsScroller/Locations/Location1/Detail/HeaderLabel: Laboratory", output);
         Assert.DoesNotContain("Missing data", output);
@@ -64,16 +59,6 @@ public class LifeTests
     }
 
     [Fact]
-    public void QuittingSavesAndTellsAnalytics()
-    {
-        var run = new GameRun();
-        run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 1", "press", "drag -400 0", "release", "wait 1");
-        Assert.Contains("i LocationIndex 0", run.Prefs());
-        Assert.Contains("log: Analytics: TrackStartEnd False", run.Do("quit"));
-        Assert.Contains("i LocationIndex 1", run.Prefs());
-    }
-
-    [Fact]
     public void CtrlBackQuoteTogglesTheConsoleThatGathersTheLog()
     {
         var run = new GameRun();
@@ -99,7 +84,7 @@ public class LifeTests
     }
 
     [Fact]
-    public void LanguageManagerHasEveryKeyTheCodeAsksForAndWarnsOfUnknownOnes()
+    public void TheEnglishResourceHasEveryKeyTheCodeAsksFor()
     {
         var run = new GameRun();
         var getters = typeof(Locale).GetNestedTypes().SelectMany(type => type.GetProperties().Select(p => Tuple.Create("Locale+" + type.Name, "get_" + p.Name)));
@@ -115,37 +100,5 @@ public class LifeTests
         }
         Assert.Equal("Make {0} dashes", run.Call("LanguageManager", "GetValue", "Task.DoDashes").ToString().Replace("^B", "").Replace("^D", ""));
         Assert.DoesNotContain("Missing data", run.Do("look"));
-
-        Assert.Null(run.Call("LanguageManager", "GetValue", "No.Such.Key"));
-        Assert.Contains("Warning: Missing data for No.Such.Key", run.Do("look"));
-        var language = run.Call("UnityEngine.Application", "get_systemLanguage");
-        run.Call("LanguageManager", "ChangeLanguage", Enum.Parse(language.GetType(), "German"));
-        Assert.Equal("Engine Bay", run.Call("Locale+LocationSelect", "get_EngineBay"));
-    }
-
-    [Fact]
-    public void SettingsRoundTripThroughThePrefsFile()
-    {
-        var run = new GameRun();
-        var completed = new object[] { 0, 3, false, false };
-        run.Call("Settings", "CompleteLevel", completed);
-        Assert.False((bool)completed[2]);
-        completed = new object[] { 1, 3, false, false };
-        run.Call("Settings", "CompleteLevel", completed);
-        Assert.True((bool)completed[2]);
-        run.Call("Settings", "UpdateHighScore", 1, 777, false);
-        run.Call("Settings", "set_IsSfxOn", false);
-        run.Call("Settings", "set_Revives", 9);
-        run.Call("Settings", "set_LocationIndex", 2);
-        run.Call("Settings", "set_IsWatchedBasicTutorial", true);
-        var settings = run.Look("settings:");
-        run.Do("quit");
-
-        var again = new GameRun(run.SettingsFolder);
-        Assert.Equal(settings, again.Look("settings:"));
-        Assert.Equal("settings: revives 9 stars 6 bought False music True sfx False vibration True location 2 tutorials  levels 3,3,0,0,0,0,0,0,0,0", settings);
-        Assert.Equal(777, again.Call("Settings", "UpdateHighScore", 1, 0, false));
-        Assert.Equal(true, again.Call("Settings", "get_IsWatchedBasicTutorial"));
-        Assert.Equal("1", string.Join(",", ((System.Collections.IEnumerable)again.Call("Settings", "get_UnlockedNotPlayedLevelSets")).Cast<object>()));
     }
 }

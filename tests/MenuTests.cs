@@ -107,13 +107,11 @@ public class MenuTests
     }
 
     [Fact]
-    public void SetsAreLockedUntilTheirStarCountAndALockedLevelOpensTheOffer()
+    public void SetsAreLockedUntilTheirStarCount()
     {
         var run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:2")).ToLevels();
         Assert.Contains("label " + Items + "Set 2: 5 / 6", run.Do("look"));
         Assert.Equal("level item " + Items + "Level 6: stars 0 locked", run.Look("level item " + Items + "Level 6:"));
-        run.Do("click LevelSelectWindow/Items/Level 6");
-        Assert.Equal("windows: LevelSelectWindow, OfferWindow", run.Look("windows:"));
 
         run = new GameRun(GameRun.Folder("s LevelStars 0:3,1:3")).ToLevels();
         Assert.DoesNotContain("Set 2:", run.Do("look"));

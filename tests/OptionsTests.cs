@@ -47,7 +47,7 @@ public class OptionsTests
     }
 
     [Fact]
-    public void EscapeAndTheApplicationPausePauseThePlay()
+    public void EscapePausesThePlayAndTheApplicationPauseNotTheMenus()
     {
         var run = PlayLevel0();
         var player = run.Look("player:");
@@ -55,10 +55,8 @@ public class OptionsTests
         Assert.Equal("windows: PauseWindow", run.Look("windows:"));
         run.Do("wait 2", "key Escape");
         Assert.Equal(player, run.Look("player:"));
-        run.Do("pause", "resume");
-        Assert.Equal("windows: PauseWindow", run.Look("windows:"));
 
-        // not in the menus
+        // the application's pause opens no pause window in the menus (while playing it does: LifeTests)
         run = new GameRun().ToLocations();
         run.Do("pause", "resume");
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
@@ -130,7 +128,7 @@ public class OptionsTests
         }
         look = run.Do("look");
         Assert.Contains(Tutorial + "NextButton/Label: Play", look);
-        Assert.Contains(Tutorial + "DetailLabel: Monsters hurt you.", look);
+        Assert.Contains(Tutorial + "DetailLabel: Monsters hurt you. Collect health bonuses and catch warm points to heal.", look);
         Assert.Contains("tutorials Basic,Dash,Combo,Task,Health ", look);
         run.Do("click TutorialWindow/NextButton");
         Assert.Equal("windows: MainWindow", run.Look("windows:"));

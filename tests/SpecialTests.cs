@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
-using System.Text;
 using Xunit;
 
 /// <summary>
@@ -17,7 +14,7 @@ public class SpecialTests
     [Fact]
     public void RotatingAndSectorPointsAreCaught()
     {
-        var droid = new Droid(4);
+        var droid = Level(4);
         droid.HopUntilOn("Rotating", 0, 14);
         Assert.Equal("task: CollectRotatingPoints 3 done 1", droid.Look("task:"));
         // A sector point (pointing up or up-left here) is caught only from inside its sector: from above.
@@ -28,7 +25,7 @@ public class SpecialTests
     [Fact]
     public void StickyPointCatchesFromAfarAndDisappearingPointIsCaught()
     {
-        var droid = new Droid(5);
+        var droid = Level(5);
         droid.HopUntilOn("Sticky", 2, 11);
         // Farther than a hand reaches (radius 80 + catch zone 48): the sticky zone (radius + 150) caught the droid.
         Assert.True(Math.Abs(droid.Now.X - droid.Now.PointX) > 128, droid.Now.Line);
@@ -39,7 +36,7 @@ public class SpecialTests
     [Fact]
     public void BlowingOutPointPushesAwayAndBlowingInPointPullsIn()
     {
-        var droid = new Droid(7);
+        var droid = Level(7);
         droid.Hops("11111111");
         Assert.Equal("task: CollectBlowingOutPoints 3 done 0", droid.Look("task:"));
         droid.Trace.Clear();
@@ -49,7 +46,7 @@ public class SpecialTests
         var samples = droid.Samples().Where(s => s.State == "InAir").ToList();
         Assert.Contains(samples.SkipWhile(s => s.Vx < 200), s => s.Vx < -500);
 
-        droid = new Droid(6);
+        droid = Level(6);
         droid.Hops("11111111111111");
         droid.Trace.Clear();
         droid.Hop(1);
@@ -62,7 +59,7 @@ public class SpecialTests
     [Fact]
     public void PinballBouncesAndScores()
     {
-        var droid = new Droid(8);
+        var droid = Level(8);
         droid.Hops("22222");
         Assert.Equal("task: CollectPinballPoints 3 done 0", droid.Look("task:"));
         droid.Trace.Clear();
@@ -75,7 +72,7 @@ public class SpecialTests
     [Fact]
     public void RailwayCarriesTheDroidThenLaunchesIt()
     {
-        var droid = new Droid(9);
+        var droid = Level(9);
         droid.Hops("0010");
         Assert.Equal("task: CollectRailwayPoints 2 done 0", droid.Look("task:"));
         droid.Trace.Clear();
@@ -91,7 +88,7 @@ public class SpecialTests
     [Fact]
     public void DroidPartCompletesThePlateauTaskAndThePortalEndsTheLevel()
     {
-        var droid = new Droid(3);
+        var droid = Level(3);
         droid.Hops("1111111111111111111");
         // On the plateau (the level task done): its droid part waits; the portal's item shows the level number.
         Assert.Contains("plateau True stars 1", droid.Look("player:"));
@@ -110,7 +107,7 @@ public class SpecialTests
     [Fact]
     public void MonsterSlidesInBobsAndItsHitBreaksComboCostsHealthAndKnocksBack()
     {
-        var droid = new Droid(10);
+        var droid = Level(10);
         droid.Hops("111111111");
         droid.Hop(1);
         // A jellyfish comes in from the right, then bobs in its place.
@@ -123,7 +120,7 @@ public class SpecialTests
         Assert.Contains("log: Vibrate", droid.Log.ToString());
 
         // Vibration off: the same hit, nothing vibrates.
-        droid = new Droid(10, "i IsVibrationOn 0");
+        droid = Level(10, "i IsVibrationOn 0");
         droid.Hops("111111111");
         droid.Hop(1);
         Assert.Contains(droid.Pairs(), p => p.Item2.Health < p.Item1.Health - 30);
@@ -133,7 +130,7 @@ public class SpecialTests
     [Fact]
     public void ShieldMakesAMonsterOnlyDisappear()
     {
-        var droid = new Droid(5);
+        var droid = Level(5);
         Assert.True(droid.Chase("Shield", 1, 30));
         droid.Hops("1");
         droid.Trace.Clear();
@@ -147,7 +144,7 @@ public class SpecialTests
     [Fact]
     public void BugWindPushesDown()
     {
-        var droid = new Droid(4);
+        var droid = Level(4);
         droid.Hops("11111");
         droid.Trace.Clear();
         droid.Hops("1");
@@ -156,203 +153,11 @@ public class SpecialTests
             && p.Item1.Objects.Contains("Bug"));
     }
 
-    /// <summary>One `look`: the player line and the objects near it.</summary>
-    private sealed class Sample
+    // The droid on a level of the list (1-10), its tutorials clicked away.
+    private static Droid Level(int level, params string[] prefs)
     {
-        public readonly string Line, State, On, Objects;
-        public readonly float Health, Score, Combo, X, Y, Vx, Vy, PointX, PointY;
-
-        public Sample(string look)
-        {
-            var lines = look.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
-            Line = lines.FirstOrDefault(l => l.StartsWith("player: "));
-            Objects = lines.FirstOrDefault(l => l.StartsWith("objects: ")) ?? "";
-            var w = (Line ?? "player: -").Split(' ');
-            float N(string word, int part = 0) => Number(w[Array.LastIndexOf(w, word) + 1].Split(',')[part]);
-            State = w[1];
-            if (Line == null) return;
-            Health = N("health");
-            Score = N("score");
-            Combo = N("combo");
-            X = N("at");
-            Y = N("at", 1);
-            Vx = N("velocity");
-            Vy = N("velocity", 1);
-            On = w.Contains("on") ? w[Array.IndexOf(w, "on") + 1] : null;
-            PointX = On == null ? 0 : N(On);
-            PointY = On == null ? 0 : N(On, 1);
-        }
-
-        // Live objects of the type within range (x and y) of the droid.
-        public IEnumerable<float[]> Find(string type, float range)
-        {
-            var w = Objects.Split(' ');
-            return Enumerable.Range(1, w.Length / 2).Where(i => w[2 * i - 1] == type).Select(i => w[2 * i].Split(',').Select(Number).ToArray())
-                .Where(at => Math.Abs(at[0] - X) < range && Math.Abs(at[1] - Y) < range);
-        }
-
-        private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
-    }
-
-    /// <summary>The droid on a level of the list (1-10), driven by typed commands as a person plays.</summary>
-    private sealed class Droid
-    {
-        // Release windows of the hop kinds: min and max angle of the velocity, min and max speed.
-        private static readonly float[][] Kinds = { new float[] { 30, 60, 400, 9999 }, new float[] { 20, 45, 400, 700 }, new float[] { 25, 50, 400, 750 } };
-
-        private readonly GameRun _run;
-        private float _dx, _dy;
-        private bool _pressed;
-
-        public readonly StringBuilder Log = new StringBuilder();
-        public readonly List<string> Trace = new List<string>();
-        public Sample Now;
-
-        public Droid(int level, params string[] prefs)
-        {
-            _run = new GameRun(GameRun.Folder(Progress.Concat(prefs).ToArray())).ToLevels();
-            Do("click LevelSelectWindow/Items/Level " + level, "wait 2", "click TutorialWindow/NextButton", "wait 0.5", "click TutorialWindow/NextButton", "wait 1");
-        }
-
-        public string Do(params string[] commands)
-        {
-            var text = _run.Do(commands);
-            Log.Append(text);
-            return text;
-        }
-
-        public string Look(string prefix) => _run.Look(prefix);
-
-        public List<Sample> Samples() => Trace.Select(look => new Sample(look)).ToList();
-
-        public IEnumerable<Tuple<Sample, Sample>> Pairs() => Samples().Zip(Samples().Skip(1), Tuple.Create);
-
-        // Hops of the given kinds (digits), each from a point to the next one.
-        public void Hops(string kinds)
-        {
-            foreach (var kind in kinds) Assert.True(Hop(kind - '0'), "hop failed: " + Look("player:"));
-        }
-
-        public void HopUntilOn(string style, int kind, int maxHops)
-        {
-            for (var i = 0; i < maxHops && Now?.On != style; i++) Hops(kind.ToString());
-            Assert.True(Now.On == style, Now.Line);
-        }
-
-        // Hops until an object of the type is near, then flies through its place.
-        public bool Chase(string type, int kind, int maxHops)
-        {
-            for (var i = 0; i < maxHops && Read(); i++)
-            {
-                var target = Now.State == "OnPoint" ? Now.Find(type, 700).FirstOrDefault() : null;
-                if (target != null)
-                {
-                    return FlyThrough(target[0], target[1]);
-                }
-                if (!Hop(kind))
-                {
-                    return false;
-                }
-            }
-            return false;
-        }
-
-        // Swings until flying up-right inside the kind's window, lets go and holds to catch; true on the next point.
-        public bool Hop(int kind)
-        {
-            var window = Kinds[kind];
-            var left = Read() && Now.State == "InAir";
-            for (int step = 0, onPoint = 0; step < 300 && Read(); step++)
-            {
-                if (Now.State == "Dying" || (Now.State == "OnPoint" && left))
-                {
-                    return Now.State == "OnPoint";
-                }
-                Press();
-                float speed = Length(Now.Vx, Now.Vy), angle = (float)(Math.Atan2(Now.Vy, Now.Vx) * 180 / Math.PI);
-                if (Now.State != "OnPoint")
-                {
-                    Do("wait 0.05");
-                }
-                else if ((speed > window[2] && speed < window[3] && angle > window[0] && angle < window[1]) || (++onPoint > 15 && speed > 350 && angle > 10 && angle < 70))
-                {
-                    Do("release", "press");
-                    _dx = _dy = 0;
-                    left = true;
-                }
-                else
-                {
-                    Swing();
-                }
-            }
-            return false;
-        }
-
-        // Swings until a free flight (gravity 840, drag 0.28) passes within 35 of (x, y), lets go, catches nothing till past it.
-        private bool FlyThrough(float x, float y)
-        {
-            for (var step = 0; step < 200 && Read() && Now.State != "Dying"; step++)
-            {
-                if (Now.State != "OnPoint")
-                {
-                    Do("wait 0.05");
-                    continue;
-                }
-                Press();
-                if (Miss(x, y) < 35)
-                {
-                    Do("release");
-                    _pressed = false;
-                    for (float last = float.MaxValue, d; Read() && Now.State == "InAir" && (d = Length(Now.X - x, Now.Y - y)) <= last + 1; last = d) Do("wait 0.05");
-                    return true;
-                }
-                Swing();
-            }
-            return false;
-        }
-
-        private bool Read()
-        {
-            var look = _run.Do("look");
-            Now = new Sample(look);
-            if (Now.Line != null) Trace.Add(look);
-            return Now.Line != null;
-        }
-
-        private void Press()
-        {
-            if (!_pressed)
-            {
-                Do("press");
-                _pressed = true;
-                _dx = _dy = 0;
-            }
-        }
-
-        // The joystick (108 pixels: a full push) follows the swing, which pumps it up.
-        private void Swing()
-        {
-            float speed = Length(Now.Vx, Now.Vy), tx = speed > 1 ? Now.Vx / speed * 108 : 108, ty = speed > 1 ? Now.Vy / speed * 108 : 0;
-            Do(string.Format(CultureInfo.InvariantCulture, "drag {0:0} {1:0}", tx - _dx, ty - _dy));
-            _dx = (float)Math.Round(tx);
-            _dy = (float)Math.Round(ty);
-        }
-
-        private float Miss(float tx, float ty)
-        {
-            float x = Now.X, y = Now.Y, vx = Now.Vx, vy = Now.Vy, best = float.MaxValue;
-            for (var t = 0; t < 75; t++)
-            {
-                vy -= 840 * 0.02f;
-                vx *= 1 - 0.28f * 0.02f;
-                vy *= 1 - 0.28f * 0.02f;
-                x += vx * 0.02f;
-                y += vy * 0.02f;
-                best = Math.Min(best, Length(x - tx, y - ty));
-            }
-            return best;
-        }
-
-        private static float Length(float x, float y) => (float)Math.Sqrt(x * x + y * y);
+        var droid = new Droid(new GameRun(GameRun.Folder(Progress.Concat(prefs).ToArray())).ToLevels());
+        droid.Do("click LevelSelectWindow/Items/Level " + level, "wait 2", "click TutorialWindow/NextButton", "wait 0.5", "click TutorialWindow/NextButton", "wait 1");
+        return droid;
     }
 }

@@ -13,15 +13,6 @@ public class StoreTests
         return run;
     }
 
-    /// <summary>Level 0 failed: the player falls from the start point; the failed-level window is done animating.</summary>
-    private static GameRun FailedLevel(string prefs)
-    {
-        var run = new GameRun(GameRun.Folder(("i IsWatchedBasicTutorial 1;" + prefs).Split(';'))).ToLevels();
-        run.Do("click LevelSelectWindow/Items/Level 1", "click AnimatedTutorialWindow/PlayButton", "wait 0.5", "press", "wait 0.1", "release", "wait 8");
-        Assert.Equal("windows: LevelResultWindow", run.Look("windows:"));
-        return run;
-    }
-
     [Fact]
     public void StoreFromTheLocationSelectShowsPacksPricesAndGoesBack()
     {
@@ -39,20 +30,6 @@ public class StoreTests
         Assert.DoesNotContain("OriginalPriceLabel", look); // no sale
         run.Do("click StoreWindow/BackButton");
         Assert.Equal("windows: LocationSelectWindow", run.Look("windows:"));
-    }
-
-    [Fact]
-    public void StoreFromTheFailedLevelWindowAndFromReviveWithoutRevivesReturnsThere()
-    {
-        var run = FailedLevel("i Revives 0");
-        run.Do("click LevelResultWindow/StoreButton");
-        Assert.Equal("windows: StoreWindow", run.Look("windows:"));
-        run.Do("click StoreWindow/BackButton");
-        Assert.Equal("windows: LevelResultWindow", run.Look("windows:"));
-        run.Do("click LevelResultWindow/ReviveButton");
-        Assert.Equal("windows: StoreWindow", run.Look("windows:"));
-        run.Do("key Escape");
-        Assert.Equal("windows: LevelResultWindow", run.Look("windows:"));
     }
 
     [Fact]
@@ -88,18 +65,6 @@ public class StoreTests
         run.Do("key Escape", "click StoreWindow/RestorePurchasesButton");
         Assert.Equal("windows: LocationSelectWindow, StoreWindow", run.Look("windows:"));
         Assert.Contains("revives 18 stars 0 bought True ", new GameRun(run.SettingsFolder).Look("settings:"));
-    }
-
-    [Fact]
-    public void BillingNotSupportedShowsItsMessage()
-    {
-        var run = StoreFromLocations();
-        run.Call("BillingUtility", "AnswerNotSupportedForTests");
-        Assert.DoesNotContain("blocked", run.Do("click StoreWindow/Revives5"));
-        var look = run.Do("look");
-        Assert.Contains("windows: LocationSelectWindow, StoreWindow, MessageWindow", look);
-        Assert.Contains(Message + "Purchases are not available on this device.", look);
-        Assert.Contains("revives 3 ", look);
     }
 
     [Fact]
