@@ -115,7 +115,7 @@ public class WaypointRailway : Waypoint
     public void OnTriggerEnter(Collider other)
     {
         // To skip bounds collider
-        if (Game.Player.State != PlayerState.InAir) { return; }
+        if (other.attachedRigidbody != Game.Player.rigidbody || Game.Player.State != PlayerState.InAir) { return; }
 
         BoundsCollider.enabled = false;
         Game.Player.CollideWithPoint(this, 0f, true);

@@ -19,7 +19,7 @@ public sealed class GameRun
     private readonly MethodInfo _execute;
 
     /// <param name="systemLanguage">The phone's language (a UnityEngine.SystemLanguage name) while the scene starts; English if null.</param>
-    public GameRun(string settingsFolder = null, string systemLanguage = null)
+    public GameRun(string settingsFolder = null, string systemLanguage = null, int seed = 0)
     {
         SettingsFolder = settingsFolder ?? Path.Combine(Path.GetTempPath(), "atw-tests", Guid.NewGuid().ToString("N"));
         _context = new Context();
@@ -31,7 +31,7 @@ public sealed class GameRun
         }
         var session = host.GetType("Session");
         _execute = session.GetMethod("Execute");
-        _session = Activator.CreateInstance(session, SettingsFolder, 0);
+        _session = Activator.CreateInstance(session, SettingsFolder, seed);
     }
 
     public string SettingsFolder { get; private set; }

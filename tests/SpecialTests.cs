@@ -83,6 +83,13 @@ public class SpecialTests
         var carried = Enumerable.Range(1, samples.Count - 2).First(i => samples[i].Vx == samples[i - 1].Vx && samples[i].Vy == samples[i - 1].Vy
             && samples[i].X != samples[i - 1].X && samples[i].State == "InAir");
         Assert.Contains(samples.Skip(carried), s => s.Vx * s.Vx + s.Vy * s.Vy > 600 * 600);
+
+        // Seed 1: a bee flies into a railway point while the droid is in the air far from it; the point leaves the droid be.
+        droid = Level(9, 1);
+        droid.Hops("11111111");
+        Assert.Contains(droid.Samples(), s => s.State == "InAir" && s.Points.Any(p => p.Style == "Railway" && Math.Abs(p.X - s.X) + Math.Abs(p.Y - s.Y) > 200
+            && s.Find("Bee", 9999).Any(at => Math.Abs(at[0] - p.X) + Math.Abs(at[1] - p.Y) < 130)));
+        Assert.Equal("task: CollectRailwayPoints 2 done 0", droid.Look("task:"));
     }
 
     [Fact]
@@ -120,7 +127,7 @@ public class SpecialTests
         Assert.Contains("log: Vibrate", droid.Log.ToString());
 
         // Vibration off: the same hit, nothing vibrates.
-        droid = Level(10, "i IsVibrationOn 0");
+        droid = Level(10, 0, "i IsVibrationOn 0");
         droid.Hops("111111111");
         droid.Hop(1);
         Assert.Contains(droid.Pairs(), p => p.Item2.Health < p.Item1.Health - 30);
@@ -154,9 +161,9 @@ public class SpecialTests
     }
 
     // The droid on a level of the list (1-10), its tutorials clicked away.
-    private static Droid Level(int level, params string[] prefs)
+    private static Droid Level(int level, int seed = 0, params string[] prefs)
     {
-        var droid = new Droid(new GameRun(GameRun.Folder(Progress.Concat(prefs).ToArray())).ToLevels());
+        var droid = new Droid(new GameRun(GameRun.Folder(Progress.Concat(prefs).ToArray()), seed: seed).ToLevels());
         droid.Do("click LevelSelectWindow/Items/Level " + level, "wait 2", "click TutorialWindow/NextButton", "wait 0.5", "click TutorialWindow/NextButton", "wait 1");
         return droid;
     }
