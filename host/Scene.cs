@@ -201,7 +201,8 @@ public static class Scene
         gameUI.OnPlaceScoreContainer = Add<Transform>(GameObject.Find("World").transform, "OnPlaceScoreContainer");
         gameUI.ScoreLabel = Fill(Add<PopupLabel>(gameUI.transform, "ScoreLabel"));
         gameUI.ScoreLabel.gameObject.AddComponent<UIStaticAnchor>().Anchor = tk2dBaseSprite.Anchor.UpperLeft;
-        gameUI.PauseButton = Sprite(Add<tk2dUIItem>(gameUI.transform, "PauseButton"), "Button");
+        gameUI.InPauseHidden = Add<Transform>(gameUI.transform, "InPauseHidden").gameObject;
+        gameUI.PauseButton = Sprite(Add<tk2dUIItem>(gameUI.InPauseHidden.transform, "PauseButton"), "Button");
         gameUI.PauseButton.gameObject.AddComponent<BoxCollider>();
         gameUI.PauseButton.gameObject.AddComponent<UIStaticAnchor>().Anchor = tk2dBaseSprite.Anchor.UpperLeft;
         Fill(gameUI);
@@ -308,6 +309,7 @@ public static class Scene
         {
             get(sticker.Replace("Background", "") + "Label").parent = get(sticker);
         }
+        get("_highScoreLabel").parent = get("_highScoreHeaderLabel");
     }
 
     private static void BuildStoreWindow(Transform windows)

@@ -14,7 +14,7 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
         _seen = journey.Seen;
     }
 
-    // The "done when" session, looked at on the way: level 1 through task, plateau and portal, Next, level 2 to its locked portal.
+    // The "done when" session, looked at on the way: level 1 through task, plateau and portal, Next, level 2 to its locked portal, Restart; then level 3 failed.
     public sealed class Journey
     {
         public readonly Dictionary<string, string> Seen = new Dictionary<string, string>();
@@ -32,6 +32,9 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
             Seen["portal 2"] = droid.Play(look => look.Contains("windows: LevelResultWindow"));
             Seen["result 2"] = run.Do("wait 9", "look");
             Seen["restart"] = Ready(run, "click " + Result + "RestartButton");
+            run.Do("release", "key Escape", "click PauseWindow/LevelsButton", "wait 1");
+            Ready(run, "click LevelSelectWindow/Items/Level 3");
+            Seen["failed 3"] = Fall(run);
         }
 
         // Keeps the first look that shows the sign; true once seen.
@@ -130,9 +133,12 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
         var score = Regex.Match(_seen["portal"], @" score (\d+) ").Groups[1].Value;
         Assert.InRange(int.Parse(Label(_seen["counting"], Result + "ScoreLabel")), 1, int.Parse(score) - 1);
         Assert.Equal(score, Label(_seen["result"], Result + "ScoreLabel"));
-        Assert.Equal(score, Label(_seen["result"], Result + "HighScoreLabel"));
+        Assert.Equal(score, Label(_seen["result"], Result + "HighScoreHeaderLabel/HighScoreLabel"));
         Assert.Equal("Level 1 clear", Label(_seen["result"], Result + "LevelClearBackground/LevelClearLabel"));
         Assert.Equal("New levels unlocked!", Label(_seen["result"], Result + "LevelsUnlockedBackground/LevelsUnlockedLabel"));
+        // Failing level 3, never cleared: no high score, not the one shown last.
+        Assert.Equal("Level 3 Failed", Label(_seen["failed 3"], Result + "LevelFailedBackground/LevelFailedLabel"));
+        Assert.DoesNotContain("HighScore", _seen["failed 3"]);
     }
 
     [Fact]

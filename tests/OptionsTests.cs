@@ -32,14 +32,15 @@ public class OptionsTests
     {
         var run = PlayLevel0();
         var player = Position(run);
-        run.Do("click UI/GameUI/PauseButton", "wait 2");
+        run.Do("click GameUI/InPauseHidden/PauseButton", "wait 2");
         var look = run.Do("look");
         Assert.Contains("windows: PauseWindow", look);
         Assert.Contains("label UI/Windows/PauseWindow/HeaderLabel: Pause", look);
         Assert.Contains("label UI/Windows/PauseWindow/TaskLabel: ^CBBBBBBFFCatch ^CFFFFFFFF5^CBBBBBBFF waypoints", look);
         Assert.Contains("sound: music volume 0.40 mute False ui mute False game mute True", look);
         Assert.DoesNotContain("player:", look);
-        run.Do("click PauseWindow/PlayButton");
+        // The pause button is hidden with the HUD: a second click reaches nothing.
+        run.Do("click GameUI/InPauseHidden/PauseButton", "click PauseWindow/PlayButton");
         Assert.Equal("windows: ", run.Look("windows:"));
         Assert.InRange((Position(run) - player).Length(), 0, 10); // the click's frame may step the physics once
         run.Do("wait 1");
@@ -67,7 +68,7 @@ public class OptionsTests
     {
         var run = PlayLevel0();
         Assert.DoesNotContain(" at -30,120 ", run.Look("player:"));
-        run.Do("click UI/GameUI/PauseButton", "click PauseWindow/RestartButton");
+        run.Do("click GameUI/InPauseHidden/PauseButton", "click PauseWindow/RestartButton");
         Assert.Equal("windows: ", run.Look("windows:"));
         Assert.Contains("InAir health 100 score 0 combo 0 level 0 plateau False stars 0 at -30,120 ", run.Look("player:"));
     }
@@ -76,7 +77,7 @@ public class OptionsTests
     public void LevelsGoesToTheLevelListThroughTheScreenFlash()
     {
         var run = PlayLevel0();
-        run.Do("click UI/GameUI/PauseButton", "click PauseWindow/LevelsButton");
+        run.Do("click GameUI/InPauseHidden/PauseButton", "click PauseWindow/LevelsButton");
         Assert.Equal("windows: PauseWindow", run.Look("windows:"));
         run.Do("wait 1");
         Assert.Equal("windows: LevelSelectWindow", run.Look("windows:"));
@@ -86,7 +87,7 @@ public class OptionsTests
     public void SettingsButtonOpensAndClosesThePanel()
     {
         var run = PlayLevel0();
-        run.Do("click UI/GameUI/PauseButton", "click UI/SettingsButton", "wait 0.5");
+        run.Do("click GameUI/InPauseHidden/PauseButton", "click UI/SettingsButton", "wait 0.5");
         Assert.Equal("windows: PauseWindow, SettingsWindow", run.Look("windows:"));
         Assert.Equal("toggles: MusicOn SfxOn VibrationOn", run.Look("toggles:"));
         run.Do("click UI/SettingsButton", "wait 0.5");
@@ -138,7 +139,7 @@ public class OptionsTests
     public void TutorialButtonFromThePauseReturnsToThePause()
     {
         var run = PlayLevel0();
-        run.Do("click UI/GameUI/PauseButton", "click UI/SettingsButton", "wait 0.5", "click SettingsWindow/TutorialButton");
+        run.Do("click GameUI/InPauseHidden/PauseButton", "click UI/SettingsButton", "wait 0.5", "click SettingsWindow/TutorialButton");
         Assert.Equal("windows: TutorialWindow", run.Look("windows:"));
         run.Do("click TutorialWindow/SkipButton");
         Assert.Equal("windows: PauseWindow", run.Look("windows:"));
@@ -165,7 +166,7 @@ public class OptionsTests
         var run = new GameRun().ToLevels();
         run.Do("click LevelSelectWindow/Items/Level 2", "click TutorialWindow/NextButton");
         Assert.Contains("windows: \n", DieAndRestart(run).Replace("\r", ""));
-        run.Do("click UI/GameUI/PauseButton", "click PauseWindow/RestartButton");
+        run.Do("click GameUI/InPauseHidden/PauseButton", "click PauseWindow/RestartButton");
         Assert.Equal("windows: ", run.Look("windows:"));
         var look = DieAndRestart(run);
         Assert.Contains("windows: TutorialWindow", look);
@@ -199,9 +200,9 @@ public class OptionsTests
         run = new GameRun(run.SettingsFolder);
         run.ToLevels().Do("click LevelSelectWindow/Items/Level 1");
         Assert.Contains("PlayButton/Label: Play", run.Do("look"));
-        run.Do("click AnimatedTutorialWindow/PlayButton", "click UI/GameUI/PauseButton", "click PauseWindow/RestartButton");
+        run.Do("click AnimatedTutorialWindow/PlayButton", "click GameUI/InPauseHidden/PauseButton", "click PauseWindow/RestartButton");
         Assert.Equal("windows: ", run.Look("windows:"));
-        run.Do("click UI/GameUI/PauseButton", "click PauseWindow/RestartButton");
+        run.Do("click GameUI/InPauseHidden/PauseButton", "click PauseWindow/RestartButton");
         Assert.Contains("PlayButton/Label: Play", run.Do("look"));
     }
 }
