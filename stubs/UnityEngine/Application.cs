@@ -26,9 +26,7 @@ namespace UnityEngine
 
     public enum SystemLanguage
     {
-        English = 10,
-        French = 14,
-        German = 15
+        English, French
     }
 
     public static class Application
