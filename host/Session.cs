@@ -77,6 +77,11 @@ public class Session
                 Loop.Frame();
                 break;
             case "key":
+                if (args[0].Split('+').Any(name => !Enum.TryParse<KeyCode>(name, true, out _)))
+                {
+                    _output.AppendLine("unknown key: " + args[0]);
+                    return;
+                }
                 var keys = args[0].Split('+').Select(name => (KeyCode)Enum.Parse(typeof(KeyCode), name, true)).ToArray();
                 Array.ForEach(keys, key => Input.SimulateKey(key, true));
                 Loop.Frame();

@@ -68,6 +68,11 @@ public class Console : MonoBehaviour
         Application.RegisterLogCallback(HandleLog);
     }
 
+    protected void OnDisable()
+    {
+        Application.RegisterLogCallback(null);
+    }
+
     private void HandleLog(string logString, string stackTrace, LogType type)
 
     {
@@ -79,7 +84,7 @@ public class Console : MonoBehaviour
             _output = _output.Remove(0, _output.Length - MaxOutputLength);
         }
 
-        if (!_isVisible)
+        if (ShowOnError && type != LogType.Log && type != LogType.Warning && !_isVisible)
         {
             Flip();
         }

@@ -49,7 +49,7 @@ public class HUDFPS : CachedBehaviour
 	{
 		var str = fps.ToString("f" + Mathf.Clamp(nbDecimal, 0, 10)) + " / " + minFps;  
 		FPSLabel.text = str;
-        FPSLabel.color = fps >= 30 ? Color.green : (fps > 10 ? Color.red : Color.yellow);
+        FPSLabel.color = fps >= 30 ? Color.green : (fps > 10 ? Color.yellow : Color.red);
         FPSLabel.Commit();
 	}
 

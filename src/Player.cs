@@ -268,7 +268,7 @@ public class Player : CachedBehaviour, INotifyStateChanged<Player, PlayerState>
 
 	public bool CanRevive()
 	{
-		return IsReviveAllowed(_revivePoint) && IsReviveAllowed(PrevPoint);
+		return IsReviveAllowed(_revivePoint) || IsReviveAllowed(PrevPoint);
 	}
 
 	public void ChangeCenterOfMass(Vector2 pos, bool isForced = false)

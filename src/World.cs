@@ -396,7 +396,7 @@ public class World : SingletonBehaviour<World>
         {
             if (_mainLineStep % settings.Frequency == 0)
             {
-                if (GenerateObject(settings, _mainLineIndex, minX, null))
+                if (GenerateObject(settings, _mainLineIndex, minX, null) && !settings.GenrationLines.IsNullOrEmpty())
                     ResetLineStyles(_lines[settings.GenrationLines[0]]);
             }
 
@@ -1341,7 +1341,7 @@ public class World : SingletonBehaviour<World>
 
         yield return _levelCompleteStateActualPoint.gameObject;
 
-        foreach (var cordPart in CreateCord(portalPoint, _levelCompleteStateActualPoint, _levelCompleteStateActualPoint.GetConnectorPosition(), portalPoint.GetConnectorPosition(), null))
+        foreach (var cordPart in CreateCord(portalPoint, _levelCompleteStateActualPoint, portalPoint.GetConnectorPosition(), _levelCompleteStateActualPoint.GetConnectorPosition(), null))
             yield return cordPart;
     }
 

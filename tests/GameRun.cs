@@ -87,6 +87,12 @@ public sealed class GameRun
         return _context.Assemblies.Select(a => a.GetType(type)).First(t => t != null).GetMethod(method).Invoke(null, args);
     }
 
+    /// <summary>A static field of the game in this run (its data, for a test to change).</summary>
+    public object Static(string type, string field)
+    {
+        return _context.Assemblies.Select(a => a.GetType(type)).First(t => t != null).GetField(field).GetValue(null);
+    }
+
     private sealed class Context : AssemblyLoadContext
     {
         protected override Assembly Load(AssemblyName name)

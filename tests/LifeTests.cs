@@ -59,7 +59,7 @@ public class LifeTests
     }
 
     [Fact]
-    public void CtrlBackQuoteTogglesTheConsoleThatGathersTheLog()
+    public void CtrlBackQuoteTogglesTheConsoleThatGathersTheLogAndAnErrorOpensIt()
     {
         var run = new GameRun();
         run.Do("click LicenseWindow/AcceptButton", "wait 1.5", "click MainWindow/Background", "wait 1");
@@ -69,7 +69,10 @@ public class LifeTests
         run.Do("key LeftControl+BackQuote");
         Assert.Null(run.Look("gui:"));
         run.Do("click LocationSelectWindow/StoreButton", "click StoreWindow/RestorePurchasesButton");
-        Assert.Equal("gui: Log: Analytics: changeScreen StoreWindow | Log: Billing: RestorePurchases", run.Look("gui:"));
+        Assert.Null(run.Look("gui:"));
+        run.Call("DebugUtility", "LogError", "Unknown sku: x");
+        run.Do("wait 0.1");
+        Assert.Equal("gui: Log: Analytics: changeScreen StoreWindow | Log: Billing: RestorePurchases | Error: Unknown sku: x", run.Look("gui:"));
         run.Do("key LeftControl+BackQuote");
         Assert.Null(run.Look("gui:"));
     }

@@ -146,6 +146,20 @@ public class SpecialTests
         Assert.Contains(droid.Pairs(), p => p.Item1.Find("Jellyfish", 120).Any() && !p.Item2.Find("Jellyfish", 200).Any());
         Assert.DoesNotContain(droid.Pairs(), p => p.Item2.Health < p.Item1.Health - 5);
         Assert.DoesNotContain("Vibrate", droid.Log.ToString());
+
+        // Object settings that name no generation lines (the constructor's default): shields still come, on any line.
+        var run = new GameRun(GameRun.Folder(Progress));
+        foreach (var stage in ((dynamic)run.Static("Consts+Levels", "List"))[4].Stages)
+        {
+            for (var i = 0; i < stage.ObjectFrequencies.Length; i++)
+            {
+                var s = stage.ObjectFrequencies[i];
+                stage.ObjectFrequencies[i] = Activator.CreateInstance(((object)s).GetType(), s.Type, s.Frequency, s.Scale, s.MovementSpeed, s.MovementHeightPercent, null);
+            }
+        }
+        droid = Level(run, 5);
+        Assert.True(droid.Chase("Shield", 1, 30));
+        Assert.DoesNotContain("Exception", droid.Log.ToString());
     }
 
     [Fact]
@@ -163,7 +177,12 @@ public class SpecialTests
     // The droid on a level of the list (1-10), its tutorials clicked away.
     private static Droid Level(int level, int seed = 0, params string[] prefs)
     {
-        var droid = new Droid(new GameRun(GameRun.Folder(Progress.Concat(prefs).ToArray()), seed: seed).ToLevels());
+        return Level(new GameRun(GameRun.Folder(Progress.Concat(prefs).ToArray()), seed: seed), level);
+    }
+
+    private static Droid Level(GameRun run, int level)
+    {
+        var droid = new Droid(run.ToLevels());
         droid.Do("click LevelSelectWindow/Items/Level " + level, "wait 2", "click TutorialWindow/NextButton", "wait 0.5", "click TutorialWindow/NextButton", "wait 1");
         return droid;
     }
