@@ -84,13 +84,18 @@ public sealed class GameRun
     /// <summary>Calls a static method of the game in this run (a test's own call, e.g. the billing stand-in's test hook).</summary>
     public object Call(string type, string method, params object[] args)
     {
-        return _context.Assemblies.Select(a => a.GetType(type)).First(t => t != null).GetMethod(method).Invoke(null, args);
+        return Type(type).GetMethod(method).Invoke(null, args);
     }
 
     /// <summary>A static field of the game in this run (its data, for a test to change).</summary>
     public object Static(string type, string field)
     {
-        return _context.Assemblies.Select(a => a.GetType(type)).First(t => t != null).GetField(field).GetValue(null);
+        return Type(type).GetField(field).GetValue(null);
+    }
+
+    private Type Type(string name)
+    {
+        return _context.Assemblies.Select(a => a.GetType(name)).First(t => t != null);
     }
 
     private sealed class Context : AssemblyLoadContext
