@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Playing level 0 (issue 10): a person's touches through the host, checked against what the game computed.</summary>
+/// <summary>Playing level 0: a person's touches through the host, checked against what the game computed.</summary>
 public class PlayTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// Special waypoints and world objects (issue 11), each met where the level data puts it: the droid plays as a
+/// Special waypoints and world objects, each met where the level data puts it: the droid plays as a
 /// person would (reads `look`, swings, lets go, holds to catch), so with seed 0 each level runs the same way.
 /// </summary>
 public class SpecialTests
