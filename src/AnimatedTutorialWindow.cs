@@ -26,7 +26,7 @@ public class AnimatedTutorialWindow : WindowSingletonBehaviour<AnimatedTutorialW
         _isInitialized = true;
 
         _playButton.uiItem.OnClick += _playButton_OnClick;
-        SingletonBehaviour<Game>.Instance.AfterRestart += Game_AfterRestart;
+        Game.Instance.AfterRestart += Game_AfterRestart;
     }
 
     public void RequireShow()
@@ -38,7 +38,7 @@ public class AnimatedTutorialWindow : WindowSingletonBehaviour<AnimatedTutorialW
     {
         gameObject.SetActive(true);
 
-        SingletonBehaviour<MusicManager>.Instance.FadeOutToPause();
+        MusicManager.Instance.FadeOutToPause();
         _headerLabel.text = Locale.Tutorial.Header;
         _detailLabel.text = Locale.Tutorial.BasicsAnimation;
         _playButton.Label.text = Locale.Tutorial.Play;
@@ -48,7 +48,7 @@ public class AnimatedTutorialWindow : WindowSingletonBehaviour<AnimatedTutorialW
 
         _playButton.gameObject.SetActive(Settings.IsWatchedBasicTutorial);
 
-        SingletonBehaviour<GameUI>.Instance.PauseButton.gameObject.SetActive(false);
+        GameUI.Instance.PauseButton.gameObject.SetActive(false);
 
         Game.Player.gameObject.SetActive(false);
 
@@ -63,17 +63,17 @@ public class AnimatedTutorialWindow : WindowSingletonBehaviour<AnimatedTutorialW
     public void Hide()
     {
         gameObject.SetActive(false);
-        SingletonBehaviour<GameUI>.Instance.PauseButton.gameObject.SetActive(true);
+        GameUI.Instance.PauseButton.gameObject.SetActive(true);
         Game.Player.gameObject.SetActive(true);
     }
 
     public override void OnBackClick()
     {
-        SingletonBehaviour<SoundManager>.Instance.PlayClick();
+        SoundManager.Instance.PlayClick();
 
         Hide();
 
-        SingletonBehaviour<MusicManager>.Instance.BeforeRestart(false);
+        MusicManager.Instance.BeforeRestart(false);
     }
 
     private void ShowPlayButton()

@@ -83,7 +83,7 @@ public class Background : SingletonBehaviour<Background>
         }
 
         var pos = transform.position;
-        var camPos = SingletonBehaviour<World>.Instance.Camera.position;
+        var camPos = World.Instance.Camera.position;
         pos.x = camPos.x - Mathf.Repeat(camPos.x * Consts.Background.SpeedFromWorld, _tileSize.x);
         pos.y = camPos.y - Mathf.Repeat(camPos.y * Consts.Background.SpeedFromWorld, _tileSize.y);
         transform.position = pos;

@@ -71,7 +71,7 @@ public class BlowEffect : CachedBehaviour
 		_isShowing = true;
 		Update();
 
-		_blowSoundIndex = SingletonBehaviour<SoundManager>.Instance.PlayBlow();
+		_blowSoundIndex = SoundManager.Instance.PlayBlow();
 	}
 
 	public void Hide()
@@ -85,7 +85,7 @@ public class BlowEffect : CachedBehaviour
 		_isShowing = false;
 		Update();
 
-		SingletonBehaviour<SoundManager>.Instance.StopBlow(_blowSoundIndex);
+		SoundManager.Instance.StopBlow(_blowSoundIndex);
 	}
 
 	private void UpdateFPS(float percent)

@@ -62,8 +62,8 @@ public class Game : SingletonBehaviour<Game>
         Player.gameObject.SetActive(false);
 
         // Act
-        SingletonBehaviour<World>.Instance.Restart();
-        SingletonBehaviour<Background>.Instance.Restart();
+        World.Instance.Restart();
+        Background.Instance.Restart();
 
         GC.Collect(GC.MaxGeneration, GCCollectionMode.Optimized);
 
@@ -89,7 +89,7 @@ public class Game : SingletonBehaviour<Game>
         var point = Player.GetRevivePoint();
 
         Player.gameObject.SetActive(false);
-        point = SingletonBehaviour<World>.Instance.Revive(point);
+        point = World.Instance.Revive(point);
 
         if (point == null)
         {
@@ -123,30 +123,30 @@ public class Game : SingletonBehaviour<Game>
 
     public static void Hide(bool playMenuMusic, bool hideUI = true, bool stopGenerator = true)
     {
-        SingletonBehaviour<World>.Instance.gameObject.SetActive(false);
-        SingletonBehaviour<Background>.Instance.gameObject.SetActive(false);
+        World.Instance.gameObject.SetActive(false);
+        Background.Instance.gameObject.SetActive(false);
 
         if (hideUI)
         {
-            SingletonBehaviour<GameUI>.Instance.gameObject.SetActive(false);
+            GameUI.Instance.gameObject.SetActive(false);
         }
 
         if (stopGenerator)
         {
-            SingletonBehaviour<World>.Instance.StopGenerator();
+            World.Instance.StopGenerator();
         }
 
         if (playMenuMusic)
         {
-            SingletonBehaviour<MusicManager>.Instance.PlayNext(playMenuMusic);
+            MusicManager.Instance.PlayNext(playMenuMusic);
         }
     }
 
     public static void Show()
     {
-        SingletonBehaviour<World>.Instance.gameObject.SetActive(true);
-        SingletonBehaviour<Background>.Instance.gameObject.SetActive(true);
-        SingletonBehaviour<GameUI>.Instance.gameObject.SetActive(true);
+        World.Instance.gameObject.SetActive(true);
+        Background.Instance.gameObject.SetActive(true);
+        GameUI.Instance.gameObject.SetActive(true);
     }
 
     #region Event handlers
@@ -163,28 +163,28 @@ public class Game : SingletonBehaviour<Game>
         Physics.gravity = Vector3.zero;
         World.Levels = Consts.Levels.List;
 
-        SingletonBehaviour<World>.Instance.InitializedStartPoint += World_InitializedStartPoint;
+        World.Instance.InitializedStartPoint += World_InitializedStartPoint;
 
         ConfigureCameras();
-        SingletonBehaviour<UI>.Instance.Init();
-        SingletonBehaviour<GameUI>.Instance.Init();
-        SingletonBehaviour<LevelSelectWindow>.Instance.Init();
-        SingletonBehaviour<LocationSelectWindow>.Instance.Init();
-        SingletonBehaviour<World>.Instance.Init();
-        SingletonBehaviour<Background>.Instance.Init();
-        SingletonBehaviour<PauseWindow>.Instance.Init();
-        SingletonBehaviour<TutorialWindow>.Instance.Init();
-        SingletonBehaviour<LevelResultWindow>.Instance.Init();
-        SingletonBehaviour<AnimatedTutorialWindow>.Instance.Init();
-        SingletonBehaviour<RateUsWindow>.Instance.Init();
-        SingletonBehaviour<StoreWindow>.Instance.Init();
-        SingletonBehaviour<OfferWindow>.Instance.Init();
-        SingletonBehaviour<MessageWindow>.Instance.Init();
+        UI.Instance.Init();
+        GameUI.Instance.Init();
+        LevelSelectWindow.Instance.Init();
+        LocationSelectWindow.Instance.Init();
+        World.Instance.Init();
+        Background.Instance.Init();
+        PauseWindow.Instance.Init();
+        TutorialWindow.Instance.Init();
+        LevelResultWindow.Instance.Init();
+        AnimatedTutorialWindow.Instance.Init();
+        RateUsWindow.Instance.Init();
+        StoreWindow.Instance.Init();
+        OfferWindow.Instance.Init();
+        MessageWindow.Instance.Init();
 
         AdUtility.Init();
 
         Restart(false);
-        SingletonBehaviour<LicenseWindow>.Instance.gameObject.SetActive(true);
+        LicenseWindow.Instance.gameObject.SetActive(true);
 
         if (Settings.CanRate)
         {
@@ -223,7 +223,7 @@ public class Game : SingletonBehaviour<Game>
         Player.Restart();
 
         // Act
-        var point = SingletonBehaviour<World>.Instance.GetStartPoint();
+        var point = World.Instance.GetStartPoint();
         var pos = point.transform.localPosition;
         pos.x -= Player.BodyRadius;
         pos.y += point.Radius + Player.BodyRadius;
@@ -244,15 +244,15 @@ public class Game : SingletonBehaviour<Game>
         {
             Settings.Save();
 
-            if (SingletonBehaviour<World>.Instance.gameObject.activeSelf &&
-                !SingletonBehaviour<PauseWindow>.Instance.gameObject.activeSelf &&
-                !SingletonBehaviour<LevelResultWindow>.Instance.gameObject.activeSelf &&
-                !SingletonBehaviour<StoreWindow>.Instance.gameObject.activeSelf &&
+            if (World.Instance.gameObject.activeSelf &&
+                !PauseWindow.Instance.gameObject.activeSelf &&
+                !LevelResultWindow.Instance.gameObject.activeSelf &&
+                !StoreWindow.Instance.gameObject.activeSelf &&
                 Player.gameObject.activeSelf &&
                 Player.State != PlayerState.Dying
             )
             {
-                SingletonBehaviour<GameUI>.Instance.OnPauseClick();
+                GameUI.Instance.OnPauseClick();
             }
 
             var handler = ApplicationPaused;

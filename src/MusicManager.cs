@@ -57,7 +57,7 @@ public class MusicManager : SingletonBehaviour<MusicManager>
         {
             _isMenu = true;
         }
-        else if (SingletonBehaviour<World>.Instance.gameObject.activeSelf)
+        else if (World.Instance.gameObject.activeSelf)
         {
             _isMenu = false;
         }

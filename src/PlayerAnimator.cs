@@ -366,7 +366,7 @@ public class PlayerAnimator : CachedBehaviour {
 
     void Player_StateChanged(Player sender, StateChangedEventArgs<PlayerState> e) {
         if (e.State == PlayerState.OnPoint) {
-            SingletonBehaviour<PlayerController>.Instance.RefreshJoystickDirection();
+            PlayerController.Instance.RefreshJoystickDirection();
             PlayCatch();
         } else if (e.State == PlayerState.Dying || Game.Player.Health == 0) {
             PlayDying();

@@ -20,9 +20,9 @@ public class PlayerController : SingletonBehaviour<PlayerController>
         get
         {
             return Game.Player.gameObject.activeSelf
-                && SingletonBehaviour<World>.Instance.gameObject.activeSelf
-                && !SingletonBehaviour<LevelResultWindow>.Instance.gameObject.activeSelf
-                && !SingletonBehaviour<UI>.Instance.InputBlocker.activeSelf;
+                && World.Instance.gameObject.activeSelf
+                && !LevelResultWindow.Instance.gameObject.activeSelf
+                && !UI.Instance.InputBlocker.activeSelf;
         }
     }
 

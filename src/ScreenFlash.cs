@@ -17,7 +17,7 @@ public class ScreenFlash : SingletonBehaviour<ScreenFlash>
 
     public void Show(Action onMiddle, Action onEnd)
     {
-        SingletonBehaviour<UI>.Instance.InputBlocker.SetActive(true);
+        UI.Instance.InputBlocker.SetActive(true);
         UI.CanHandleBackButton = false;
 
         OnMiddle();
@@ -86,7 +86,7 @@ public class ScreenFlash : SingletonBehaviour<ScreenFlash>
             gameObject.SetActive(false);
 
             UI.CanHandleBackButton = true;
-            SingletonBehaviour<UI>.Instance.InputBlocker.SetActive(false);
+            UI.Instance.InputBlocker.SetActive(false);
             OnEnd();
         }
     }

@@ -42,8 +42,8 @@ public class SettingsWindow : WindowSingletonBehaviour<SettingsWindow>
 		Bounds controlBounds = MusicControlSprite.GetBounds();
 		int buttonOffset = (int)(ButtonOffset * Consts.UI.Scale);
 		int borderOffset = (int)(BorderOffset * Consts.UI.Scale);
-		Bounds buttonBounds = SingletonBehaviour<UI>.Instance.SettingsButtonSprite.GetBounds();
-		Vector3 buttonLocalPosition = SingletonBehaviour<UI>.Instance.SettingsButtonSprite.transform.localPosition;
+		Bounds buttonBounds = UI.Instance.SettingsButtonSprite.GetBounds();
+		Vector3 buttonLocalPosition = UI.Instance.SettingsButtonSprite.transform.localPosition;
 
 		Background.dimensions = new Vector2(1000, ((4 * controlBounds.size.y) + (3 * buttonOffset) + (2 * borderOffset)) / Background.CurrentSprite.texelSize.y);
 	
@@ -138,13 +138,13 @@ public class SettingsWindow : WindowSingletonBehaviour<SettingsWindow>
 	private void UpdateSfx()
 	{
 		SfxControlSprite.SetSprite(Settings.IsSfxOn ? "SfxOn" : "SfxOff");
-		SingletonBehaviour<SoundManager>.Instance.GlobalMute(!Settings.IsSfxOn, !SingletonBehaviour<PauseWindow>.Instance.gameObject.activeSelf);
+		SoundManager.Instance.GlobalMute(!Settings.IsSfxOn, !PauseWindow.Instance.gameObject.activeSelf);
 	}
 
 	private void UpdateMusic()
 	{
 		MusicControlSprite.SetSprite(Settings.IsMusicOn ? "MusicOn" : "MusicOff");
-		SingletonBehaviour<MusicManager>.Instance.Mute(!Settings.IsMusicOn);
+		MusicManager.Instance.Mute(!Settings.IsMusicOn);
 	}
 
 	private void UpdateVibration()
@@ -162,7 +162,7 @@ public class SettingsWindow : WindowSingletonBehaviour<SettingsWindow>
 		if (_lerp < 1f)
 			return;
 
-		SingletonBehaviour<SoundManager>.Instance.PlayClick();
+		SoundManager.Instance.PlayClick();
 		Settings.IsSfxOn = !Settings.IsSfxOn;
 		UpdateSfx();
 		Settings.Save();
@@ -173,7 +173,7 @@ public class SettingsWindow : WindowSingletonBehaviour<SettingsWindow>
 		if (_lerp < 1f)
 			return;
 
-		SingletonBehaviour<SoundManager>.Instance.PlayClick();
+		SoundManager.Instance.PlayClick();
 		Settings.IsMusicOn = !Settings.IsMusicOn;
 		UpdateMusic();
 		Settings.Save();
@@ -184,7 +184,7 @@ public class SettingsWindow : WindowSingletonBehaviour<SettingsWindow>
 		if (_lerp < 1f)
 			return;
 
-		SingletonBehaviour<SoundManager>.Instance.PlayClick();
+		SoundManager.Instance.PlayClick();
 		Settings.IsVibrationOn = !Settings.IsVibrationOn;
 		UpdateVibration();
 		Settings.Save();
@@ -195,18 +195,18 @@ public class SettingsWindow : WindowSingletonBehaviour<SettingsWindow>
 		if (_lerp < 1f)
 			return;
 
-		SingletonBehaviour<SoundManager>.Instance.PlayClick();
+		SoundManager.Instance.PlayClick();
 		Hide(true);
 		
 		System.Action returnAction;
-		if (SingletonBehaviour<MainWindow>.Instance.gameObject.activeSelf)
+		if (MainWindow.Instance.gameObject.activeSelf)
 		{
 			returnAction = ReturnToMainWindow;
-			SingletonBehaviour<MainWindow>.Instance.gameObject.SetActive(false);
+			MainWindow.Instance.gameObject.SetActive(false);
 		} 
-		else if (SingletonBehaviour<PauseWindow>.Instance.gameObject.activeSelf)
+		else if (PauseWindow.Instance.gameObject.activeSelf)
 		{
-			SingletonBehaviour<PauseWindow>.Instance.gameObject.SetActive(false);
+			PauseWindow.Instance.gameObject.SetActive(false);
 			returnAction = ReturnToPauseWindow;
 		} 
 		else
@@ -215,19 +215,19 @@ public class SettingsWindow : WindowSingletonBehaviour<SettingsWindow>
 			return;
 		}
 
-		SingletonBehaviour<UI>.Instance.SettingsButton.gameObject.SetActive(false);
-		SingletonBehaviour<TutorialWindow>.Instance.Show(returnAction, _allTutorials);
+		UI.Instance.SettingsButton.gameObject.SetActive(false);
+		TutorialWindow.Instance.Show(returnAction, _allTutorials);
 	}
 
 	private void ReturnToMainWindow()
 	{
-		SingletonBehaviour<MainWindow>.Instance.gameObject.SetActive(true);
-		SingletonBehaviour<UI>.Instance.SettingsButton.gameObject.SetActive(true);
+		MainWindow.Instance.gameObject.SetActive(true);
+		UI.Instance.SettingsButton.gameObject.SetActive(true);
 	}
 
 	private void ReturnToPauseWindow()
 	{
-		SingletonBehaviour<PauseWindow>.Instance.gameObject.SetActive(true);
-		SingletonBehaviour<UI>.Instance.SettingsButton.gameObject.SetActive(true);
+		PauseWindow.Instance.gameObject.SetActive(true);
+		UI.Instance.SettingsButton.gameObject.SetActive(true);
 	}
 }

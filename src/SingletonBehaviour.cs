@@ -28,12 +28,12 @@ public class SingletonBehaviour<T> : CachedBehaviour where T : CachedBehaviour
 
     public static void DelayForSeconds(Action action, float seconds)
     {
-        SingletonBehaviour<Game>.Instance.StartCoroutine(DelayForSecondsCoroutine(action, seconds));
+        Game.Instance.StartCoroutine(DelayForSecondsCoroutine(action, seconds));
     }
 
     public static void DelayFrames(Action action, int frames)
     {
-        SingletonBehaviour<Game>.Instance.StartCoroutine(DelayFramesCoroutine(action, frames));
+        Game.Instance.StartCoroutine(DelayFramesCoroutine(action, frames));
     }
 
     private static IEnumerator DelayForSecondsCoroutine(Action action, float seconds)

@@ -138,7 +138,7 @@ public class StoreWindow : WindowSingletonBehaviour<StoreWindow>
 
 	public override void OnBackClick()
 	{
-		SingletonBehaviour<SoundManager>.Instance.PlayClick();
+		SoundManager.Instance.PlayClick();
 		Hide();
 	}
 
@@ -219,7 +219,7 @@ public class StoreWindow : WindowSingletonBehaviour<StoreWindow>
 
 			if (purchasedItem != null)
 			{
-				SingletonBehaviour<MessageWindow>.Instance.Show(string.Format("Congratulations, you've got {0}", purchasedItem));
+				MessageWindow.Instance.Show(string.Format("Congratulations, you've got {0}", purchasedItem));
 			}
 			else
 			{
@@ -230,6 +230,6 @@ public class StoreWindow : WindowSingletonBehaviour<StoreWindow>
 
 	private void BillingUtility_BillingNotSupported()
 	{
-		SingletonBehaviour<MessageWindow>.Instance.Show(Locale.Game.BillingNotSupported);
+		MessageWindow.Instance.Show(Locale.Game.BillingNotSupported);
 	}
 }

@@ -24,8 +24,8 @@ public class TaskContainer : SingletonBehaviour<TaskContainer>
         }
 
         transform.ReplaceXYLocal(
-            UICamera.Width - SingletonBehaviour<GameUI>.Instance.PauseButton.transform.localPosition.x,
-            SingletonBehaviour<GameUI>.Instance.ScoreLabel.transform.localPosition.y);
+            UICamera.Width - GameUI.Instance.PauseButton.transform.localPosition.x,
+            GameUI.Instance.ScoreLabel.transform.localPosition.y);
 
         CompleteCountLabel.ScaleRange = new Range<float>(1.1f, 1.1f);
 
@@ -73,7 +73,7 @@ public class TaskContainer : SingletonBehaviour<TaskContainer>
         Game.Player.TaskCompleted += Player_TaskCompleted;
         Game.Player.PlateauReached += Player_PlateauReached;
         Game.Player.LevelCompleted += Player_LevelCompleted;
-        SingletonBehaviour<Game>.Instance.BeforeRestart += Game_BeforeRestart;
+        Game.Instance.BeforeRestart += Game_BeforeRestart;
 
         _isInitialized = true;
     }
@@ -181,7 +181,7 @@ public class TaskContainer : SingletonBehaviour<TaskContainer>
 
     private void Player_PlateauReached(Player player, System.EventArgs e)
     {
-        SingletonBehaviour<TaskStatus>.Instance.Show(TaskStatus.Status.BonusStage);
+        TaskStatus.Instance.Show(TaskStatus.Status.BonusStage);
     }
 
     private void Player_TaskProgress(Player player, System.EventArgs e)
@@ -192,8 +192,8 @@ public class TaskContainer : SingletonBehaviour<TaskContainer>
 
     private void Player_TaskCompleted(Player player, System.EventArgs e)
     {
-        SingletonBehaviour<SoundManager>.Instance.PlayTaskCompleted();
-        SingletonBehaviour<TaskStatus>.Instance.Show(TaskStatus.Status.Completed);
+        SoundManager.Instance.PlayTaskCompleted();
+        TaskStatus.Instance.Show(TaskStatus.Status.Completed);
         Hide(false);
         Detail.Hide(false);
     }

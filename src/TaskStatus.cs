@@ -60,7 +60,7 @@ public class TaskStatus : SingletonBehaviour<TaskStatus>
         _startPos = UICamera.Center;
         _startPos.y += Game.Player.BodyRadius * 2 + 20f;
         _endPos = _startPos;
-        _endPos.y = SingletonBehaviour<GameUI>.Instance.ScoreLabel.transform.localPosition.y;
+        _endPos.y = GameUI.Instance.ScoreLabel.transform.localPosition.y;
         
         transform.ReplaceXYLocal(_startPos);
     }

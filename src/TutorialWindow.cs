@@ -61,7 +61,7 @@ public class TutorialWindow : WindowSingletonBehaviour<TutorialWindow>
 		ReviveLevelItem.Configure(3, false, false, true);
 		ReviveLevelItem.GetComponent<UIStaticAnchor>().UpdateAnchor(false, true);
 
-		TaskIcon.transform.position = SingletonBehaviour<TaskContainer>.Instance.Icon.transform.position;
+		TaskIcon.transform.position = TaskContainer.Instance.Icon.transform.position;
 		Bounds taskIconBounds = TaskIcon.GetBounds();
 		Vector2 arrowStart = TaskIcon.transform.localPosition;
 		arrowStart.x += taskIconBounds.size.x;
@@ -91,7 +91,7 @@ public class TutorialWindow : WindowSingletonBehaviour<TutorialWindow>
 
 	public override void OnBackClick()
 	{
-		SingletonBehaviour<SoundManager>.Instance.PlayClick();
+		SoundManager.Instance.PlayClick();
 		GoToNextPage(true);
 	}
 
@@ -109,7 +109,7 @@ public class TutorialWindow : WindowSingletonBehaviour<TutorialWindow>
 	{
 		_returnAction = returnAction;
 		if (_returnAction == null)
-			SingletonBehaviour<MusicManager>.Instance.FadeOutToPause();
+			MusicManager.Instance.FadeOutToPause();
 		gameObject.SetActive(true);
 		
 		Game.Hide(false, true, false);
@@ -158,7 +158,7 @@ public class TutorialWindow : WindowSingletonBehaviour<TutorialWindow>
 			gameObject.SetActive(false);
 			if (_returnAction == null)
 			{
-				SingletonBehaviour<MusicManager>.Instance.BeforeRestart(false);
+				MusicManager.Instance.BeforeRestart(false);
 				Game.Show();
 			} 
 			else
@@ -183,7 +183,7 @@ public class TutorialWindow : WindowSingletonBehaviour<TutorialWindow>
 
     private void NextButton_OnClick()
     {
-        SingletonBehaviour<SoundManager>.Instance.PlayClick();
+        SoundManager.Instance.PlayClick();
         GoToNextPage(false);
     }
 

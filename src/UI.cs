@@ -52,7 +52,7 @@ public class UI : SingletonBehaviour<UI>
 	{
 		get
 		{
-            return _canHandleBackButton && !SingletonBehaviour<UI>.Instance.InputBlocker.gameObject.activeSelf && !SingletonBehaviour<UI>.Instance.WaitScreen.activeSelf;
+            return _canHandleBackButton && !UI.Instance.InputBlocker.gameObject.activeSelf && !UI.Instance.WaitScreen.activeSelf;
 		}
 		set
 		{
@@ -67,14 +67,14 @@ public class UI : SingletonBehaviour<UI>
 	/// </summary>
 	public static void ShowWaitScreen()
 	{
-		SingletonBehaviour<UI>.Instance.WaitScreen.SetActive(true);
+		UI.Instance.WaitScreen.SetActive(true);
 	}
 	/// <summary>
 	/// Hides wait screen.
 	/// </summary>
 	public static void HideWaitScreen()
 	{
-        SingletonBehaviour<UI>.Instance.WaitScreen.SetActive(false);
+        UI.Instance.WaitScreen.SetActive(false);
 	}
 	/// <summary>
 	/// Exchanges windows.
@@ -92,8 +92,8 @@ public class UI : SingletonBehaviour<UI>
 
         CanHandleBackButton = false;
 
-        bool prevInputBlockerActive = SingletonBehaviour<UI>.Instance.InputBlocker.activeSelf;
-        SingletonBehaviour<UI>.Instance.InputBlocker.SetActive(true);
+        bool prevInputBlockerActive = UI.Instance.InputBlocker.activeSelf;
+        UI.Instance.InputBlocker.SetActive(true);
 
 
         show.transform.localScale = Vector3.one;
@@ -216,7 +216,7 @@ public class UI : SingletonBehaviour<UI>
 
 
 				if (lerp >= 1.0f) {
-                    SingletonBehaviour<UI>.Instance.InputBlocker.SetActive(prevInputBlockerActive);
+                    UI.Instance.InputBlocker.SetActive(prevInputBlockerActive);
 
 					hide.gameObject.SetActive(false);
                     tk2dUIManager.Instance.OnInputUpdate -= inputUpdate;
@@ -271,7 +271,7 @@ public class UI : SingletonBehaviour<UI>
 
 
 
-        SingletonBehaviour<SettingsWindow>.Instance.Init();
+        SettingsWindow.Instance.Init();
 
 
 
@@ -288,60 +288,60 @@ public class UI : SingletonBehaviour<UI>
 	{
 		if (CanHandleBackButton && UnityEngine.Input.GetKeyDown(KeyCode.Escape))
 		{
-            if (SingletonBehaviour<MessageWindow>.Instance.gameObject.activeSelf)
+            if (MessageWindow.Instance.gameObject.activeSelf)
             {
-                SingletonBehaviour<MessageWindow>.Instance.OnBackClick();
+                MessageWindow.Instance.OnBackClick();
 			}
-            else if (SingletonBehaviour<PauseWindow>.Instance.gameObject.activeSelf)
+            else if (PauseWindow.Instance.gameObject.activeSelf)
             {
-                SingletonBehaviour<PauseWindow>.Instance.OnBackClick();
+                PauseWindow.Instance.OnBackClick();
 			}
-            else if (SingletonBehaviour<MainWindow>.Instance.gameObject.activeSelf)
+            else if (MainWindow.Instance.gameObject.activeSelf)
             {
-                SingletonBehaviour<MainWindow>.Instance.OnBackClick();
+                MainWindow.Instance.OnBackClick();
 			}
-            else if (SingletonBehaviour<RateUsWindow>.Instance.gameObject.activeSelf)
+            else if (RateUsWindow.Instance.gameObject.activeSelf)
 			{
-                SingletonBehaviour<RateUsWindow>.Instance.OnBackClick();
+                RateUsWindow.Instance.OnBackClick();
 			}
-			else if (SingletonBehaviour<OfferWindow>.Instance.gameObject.activeSelf)
+			else if (OfferWindow.Instance.gameObject.activeSelf)
 			{
-				SingletonBehaviour<OfferWindow>.Instance.OnBackClick();
+				OfferWindow.Instance.OnBackClick();
 			}
-            else if (SingletonBehaviour<StoreWindow>.Instance.gameObject.activeSelf)
+            else if (StoreWindow.Instance.gameObject.activeSelf)
 			{
-                SingletonBehaviour<StoreWindow>.Instance.OnBackClick();
+                StoreWindow.Instance.OnBackClick();
             }
-            else if (SingletonBehaviour<LocationSelectWindow>.Instance.gameObject.activeSelf)
+            else if (LocationSelectWindow.Instance.gameObject.activeSelf)
 			{
-                SingletonBehaviour<LocationSelectWindow>.Instance.OnBackClick();
+                LocationSelectWindow.Instance.OnBackClick();
 			}
-            else if (SingletonBehaviour<LevelSelectWindow>.Instance.gameObject.activeSelf)
+            else if (LevelSelectWindow.Instance.gameObject.activeSelf)
             {
-                SingletonBehaviour<LevelSelectWindow>.Instance.OnBackClick();
+                LevelSelectWindow.Instance.OnBackClick();
 			}
-            else if (SingletonBehaviour<TutorialWindow>.Instance.gameObject.activeSelf)
+            else if (TutorialWindow.Instance.gameObject.activeSelf)
             {
-                SingletonBehaviour<TutorialWindow>.Instance.OnBackClick();
+                TutorialWindow.Instance.OnBackClick();
 			}
-			else if (SingletonBehaviour<LevelResultWindow>.Instance.gameObject.activeSelf)
+			else if (LevelResultWindow.Instance.gameObject.activeSelf)
 			{
-                SingletonBehaviour<LevelResultWindow>.Instance.OnBackClick();
+                LevelResultWindow.Instance.OnBackClick();
 			}
-			else if (SingletonBehaviour<AnimatedTutorialWindow>.Instance.gameObject.activeSelf)
+			else if (AnimatedTutorialWindow.Instance.gameObject.activeSelf)
 			{
-                SingletonBehaviour<AnimatedTutorialWindow>.Instance.OnBackClick();
+                AnimatedTutorialWindow.Instance.OnBackClick();
 			}
-			else if (SingletonBehaviour<World>.Instance.gameObject.activeSelf)
+			else if (World.Instance.gameObject.activeSelf)
 			{
-                SingletonBehaviour<GameUI>.Instance.OnPauseClick();
+                GameUI.Instance.OnPauseClick();
 			}
 		}
     }
     private void SettingsButton_OnClick()
     {
-        SingletonBehaviour<SoundManager>.Instance.PlayClick();
+        SoundManager.Instance.PlayClick();
 
-        SingletonBehaviour<SettingsWindow>.Instance.Flip();
+        SettingsWindow.Instance.Flip();
     }
 }

@@ -132,7 +132,7 @@ public class UIStaticAnchor : CachedBehaviour
         else
         {
             size = new Vector2(UICamera.Width, UICamera.Height);
-            position = SingletonBehaviour<UICamera>.Instance.transform.position;
+            position = UICamera.Instance.transform.position;
         }
 
 

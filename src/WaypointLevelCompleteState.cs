@@ -63,7 +63,7 @@ public class WaypointLevelCompleteState : Waypoint
     {
         if (Item == null) // Instantiate item with index label
         {
-            Item = (LevelItem)Instantiate(SingletonBehaviour<LevelSelectWindow>.Instance.LevelItemPrefab);
+            Item = (LevelItem)Instantiate(LevelSelectWindow.Instance.LevelItemPrefab);
             Item.transform.parent = transform;
             Item.Init();
             Item.transform.localPosition = new Vector3(-Item.Size.x / 2, Item.Size.y / 2, -10f);

@@ -102,7 +102,7 @@ public class WaypointPortal : WaypointRegular
 
         Game.Player.CompleteLevel(true, out _isNewLevelsUnlocked, out _isReviveReceived);
 
-        SingletonBehaviour<Game>.Instance.StartCoroutine(PlayerPullToCenterCoroutine());
+        Game.Instance.StartCoroutine(PlayerPullToCenterCoroutine());
     }
 
     #endregion
@@ -122,7 +122,7 @@ public class WaypointPortal : WaypointRegular
         float rotationSpeed = Mathf.Max(_startVelocity, 50f) / startRadius * 0.9f;
         float startPhase = direction.Angle(-Vector2.right) * Mathf.Deg2Rad;
 
-        SingletonBehaviour<LevelResultWindow>.Instance.Show(true, _isNewLevelsUnlocked, _isReviveReceived, 2f);
+        LevelResultWindow.Instance.Show(true, _isNewLevelsUnlocked, _isReviveReceived, 2f);
         while (radiusLerp < 1f && _pullCoroutineIndex == coroutineIndex)
         {
             phase += (Time.deltaTime * rotationSpeed);

@@ -126,7 +126,7 @@ public class WorldCamera : SingletonBehaviour<WorldCamera>
         if (immediate || Mathf.Abs(_position.x - _bottomUpdateX) >= Consts.World.CameraBottomYCacheUpdateInterval)
         {
             _bottomUpdateX = _position.x;
-            var bottomPointY = SingletonBehaviour<World>.Instance.GetBottomPointY();
+            var bottomPointY = World.Instance.GetBottomPointY();
             FixedCameraY = bottomPointY == null ? (float?)null : bottomPointY.Value - Consts.World.MaxBottomPointOffset;
         }
 
