@@ -1,8 +1,5 @@
 using UnityEngine;
 using System;
-using System.Diagnostics;
-using System.Runtime;
-using UnityEngineDebug = UnityEngine.Debug;
 
 public class Game : SingletonBehaviour<Game>
 {
@@ -210,7 +207,7 @@ public class Game : SingletonBehaviour<Game>
             width = Screen.width;
         }
 
-        if (Mathf.Approximately(heigth / width, 1.3333334f /* 4:3 */))
+        if (Mathf.Approximately(heigth / width, 4f / 3f))
         {
             UICamera.Zoom = 0.8f;
             WorldCamera.Zoom = 0.82f;
@@ -255,13 +252,11 @@ public class Game : SingletonBehaviour<Game>
                 GameUI.Instance.OnPauseClick();
             }
 
-            var handler = ApplicationPaused;
-            handler.InvokeThreadSafe(this, EventArgs.Empty);
+            ApplicationPaused.InvokeThreadSafe(this, EventArgs.Empty);
         }
         else
         {
-            var handler = ApplicationResumed;
-            handler.InvokeThreadSafe(this, EventArgs.Empty);
+            ApplicationResumed.InvokeThreadSafe(this, EventArgs.Empty);
         }
     }
 

@@ -7,7 +7,7 @@ public class LoadingAnimation : CachedBehaviour
     private void Update()
     {
         Vector3 v = transform.localEulerAngles;
-        v.z += UnityEngine.Time.deltaTime * Speed;
+        v.z += Time.deltaTime * Speed;
         transform.localEulerAngles = v;
     }
 }

@@ -37,13 +37,13 @@ public class Plateau
         float right = -int.MaxValue;
         foreach (var point in Points)
         {
-            var newLeft = (float)point.Position.x - point.Radius;
+            var newLeft = point.Position.x - point.Radius;
             if(newLeft < Left)
             {
                 Left = (int)newLeft;
             }
 
-            var newRight = (float)point.Position.x + point.Radius;
+            var newRight = point.Position.x + point.Radius;
             if (newRight > right)
             {
                 right = newRight;

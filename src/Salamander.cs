@@ -79,7 +79,7 @@ public class Salamander : NegativeObject
         {
             var boundsCollider = gameObject.AddComponent<CapsuleCollider>();
             boundsCollider.isTrigger = true;
-            boundsCollider.center = new UnityEngine.Vector3(0, 0, Game.Player.transform.position.z - this.transform.position.z);
+            boundsCollider.center = new Vector3(0, 0, Game.Player.transform.position.z - this.transform.position.z);
 
             this._boundsCollider = boundsCollider;
         }

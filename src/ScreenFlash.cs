@@ -9,8 +9,8 @@ public class ScreenFlash : SingletonBehaviour<ScreenFlash>
     private static readonly Color _middleColor = new Color(1, 1, 1, 1);
     private static readonly Color _endColor = new Color(1, 1, 1, 0);
     
-    private float _speedForward = 3.3333333f;
-    private float _speedBackward = 3.3333333f;
+    private float _speedForward = 1 / 0.3f;
+    private float _speedBackward = 1 / 0.3f;
     private float _lerp = 0;
     private Action _onMiddle = null;
     private Action _onEnd = null;

@@ -21,7 +21,7 @@ public class WaypointSettings {
 }
 public class WaypointType {
 
-    public readonly UnityEngine.Color Color, ScoreColor, LightColor;
+    public readonly Color Color, ScoreColor, LightColor;
     public readonly int[] Score;
     public readonly int CatchHealthDelta;
     public readonly int HealthDeltaPerSecond;

@@ -80,11 +80,11 @@ public class Spider : WindObject
             this._propellerCollider.radius = (int)(Consts.World.Scale * 15 * this.Settings.Scale);
             this._propellerCollider.height = 2 * halfWidth;
             var yCenter = (int)(halfHeight - _propellerCollider.radius - Consts.World.Scale * 7 * this.Settings.Scale);
-            this._propellerCollider.center = new UnityEngine.Vector3(0, yCenter, Game.Player.transform.position.z - this.transform.position.z);
+            this._propellerCollider.center = new Vector3(0, yCenter, Game.Player.transform.position.z - this.transform.position.z);
 
-            var bodyCollider = (UnityEngine.SphereCollider)this._boundsCollider;
+            var bodyCollider = (SphereCollider)this._boundsCollider;
             bodyCollider.radius *= 0.4f;
-            bodyCollider.center = new UnityEngine.Vector3(0, (int)(-18 * Consts.World.Scale * this.Settings.Scale), Game.Player.transform.position.z - this.transform.position.z);
+            bodyCollider.center = new Vector3(0, (int)(-18 * Consts.World.Scale * this.Settings.Scale), Game.Player.transform.position.z - this.transform.position.z);
 
             this.Wind.transform.ReplaceXYLocal((int)(halfWidth * 0.025f), (int)(halfHeight * 0.53f));
             this.Wind.BlowEffect.transform.ReplaceXYLocal(0, (int)(30 * Consts.World.Scale * this.Settings.Scale));

@@ -50,7 +50,7 @@ public class Swarm : NegativeObject
 
         if (!createOnly)
         {
-            var bodyCollider = (UnityEngine.SphereCollider)this._boundsCollider;
+            var bodyCollider = (SphereCollider)this._boundsCollider;
             bodyCollider.radius *= 0.8f;
         }
     }

@@ -152,7 +152,7 @@ public class TutorialWindow : WindowSingletonBehaviour<TutorialWindow>
 			_activeItem.Pages[_activePageIndex].SetActive(false);
 		_activePageIndex++;
 
-		skip = skip || _activePageIndex >= _activeItem.Pages.Length && !(_activeTypeIndex + 1 < _types.Length);
+		skip = skip || _activePageIndex >= _activeItem.Pages.Length && _activeTypeIndex + 1 >= _types.Length;
 		if (skip)
 		{
 			gameObject.SetActive(false);

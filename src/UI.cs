@@ -286,7 +286,7 @@ public class UI : SingletonBehaviour<UI>
 	/// </summary>
 	private void Update()
 	{
-		if (CanHandleBackButton && UnityEngine.Input.GetKeyDown(KeyCode.Escape))
+		if (CanHandleBackButton && Input.GetKeyDown(KeyCode.Escape))
 		{
             if (MessageWindow.Instance.gameObject.activeSelf)
             {

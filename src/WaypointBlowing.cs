@@ -150,7 +150,7 @@ public abstract class WaypointBlowing: WaypointRegular
         var distanceToPlayer = Math.Min(directedVector.magnitude, Radius);
         var distanceRelation = 1 - distanceToPlayer / Radius;
         var force = Mathf.Lerp(Type.BlowForce.Min, Type.BlowForce.Max, distanceRelation);
-        Game.Player.rigidbody.AddForce((Vector3)(distanceToPlayer > 0 ? directedVector / distanceToPlayer * force : Vector2.zero));
+        Game.Player.rigidbody.AddForce(distanceToPlayer > 0 ? directedVector / distanceToPlayer * force : Vector2.zero);
         AffectPlayer(distanceRelation);
     }
 

@@ -50,7 +50,7 @@ public class WaypointBlowingOutSector : WaypointBlowingOut
     {
         base.Enable(immediate);
 
-        ((Component)Colliders).gameObject.SetActive(true);
+        Colliders.gameObject.SetActive(true);
         BoundsInternalAnimator.Play("BlowingOutSectorIdle", true);
         Rotator.Enable();
     }
@@ -94,7 +94,7 @@ public class WaypointBlowingOutSector : WaypointBlowingOut
 
     protected override void DisableCollider()
     {
-        ((Component)Colliders).gameObject.SetActive(false);
+        Colliders.gameObject.SetActive(false);
     }
 
     protected override void HandleCollisionWithPlayer()

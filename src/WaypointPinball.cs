@@ -44,7 +44,7 @@ public class WaypointPinball : Waypoint
         BoundsInternalAnimator.Play("PinballIdle", true);
 
         CollisionParticles.Clear(); // It could be active after OnTriggerEnter or OnCollisionEnter, needed for waypoint reset after level restart
-        ((Component)CollisionParticles).gameObject.SetActive(false);
+        CollisionParticles.gameObject.SetActive(false);
     }
     public override bool Init()
     {
@@ -118,7 +118,7 @@ public class WaypointPinball : Waypoint
         Vector3 direction = Game.Player.rigidbody.velocity.normalized;
         Game.Player.rigidbody.AddForce(direction * PushForce, ForceMode.Impulse);
 
-        ((Component)CollisionParticles).gameObject.SetActive(true);
+        CollisionParticles.gameObject.SetActive(true);
         CollisionParticles.Clear();
         CollisionParticles.Play();
     }

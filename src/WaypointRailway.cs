@@ -5,7 +5,7 @@ using System.Collections;
 
 public class WaypointRailway : Waypoint
 {
-    private const float MoveSpeed = 3.3333333f;
+    private const float MoveSpeed = 1 / 0.3f;
     private const float PushForce = 1000f;
 
     public tk2dSpriteAnimator BoundsInternalAnimator;
@@ -56,7 +56,7 @@ public class WaypointRailway : Waypoint
         BoundsInternalAnimator.Play("RailwayIdle", true);
 
         Particles.Clear(); // It could be active after OnTriggerEnter or OnCollisionEnter, needed for waypoint reset after level restart
-        ((Component)Particles).gameObject.SetActive(false);
+        Particles.gameObject.SetActive(false);
     }
 
     public override bool Init()
@@ -122,7 +122,7 @@ public class WaypointRailway : Waypoint
         _isPushingPlayer = true;
         StartCoroutine(PlayerMovementCoroutine(0f));
 
-        ((Component)Particles).gameObject.SetActive(true);
+        Particles.gameObject.SetActive(true);
         Particles.Clear();
         Particles.startRotation = -Mathf.Deg2Rad * BoundsInternalAnimator.transform.localEulerAngles.z;
         Particles.enableEmission = true;

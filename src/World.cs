@@ -1737,7 +1737,7 @@ public class World : SingletonBehaviour<World>
                         if (coroutineIndex != _generatorCoroutineIndex)
                             yield break;
 
-                        if (UnityEngine.Time.deltaTime >= LagDeltaTime)
+                        if (Time.deltaTime >= LagDeltaTime)
                             isNormalSpeed = false;
 
                         hasMovedForward = MoveForward() || hasMovedForward;
@@ -1753,7 +1753,7 @@ public class World : SingletonBehaviour<World>
                         if (coroutineIndex != _generatorCoroutineIndex)
                             yield break;
 
-                        if (UnityEngine.Time.deltaTime >= LagDeltaTime)
+                        if (Time.deltaTime >= LagDeltaTime)
                             isNormalSpeed = false;
 
                         MoveForward();

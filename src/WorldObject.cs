@@ -170,7 +170,7 @@ public abstract class WorldObject : CachedSortedBehaviour
     {
         if (_initialHalfWidth == 0)
         {
-            var clip = default(tk2dSpriteAnimationClip);
+            tk2dSpriteAnimationClip clip = null;
             float time = 0;
             if(Animator.Playing)
             {
