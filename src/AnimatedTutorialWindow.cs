@@ -31,7 +31,7 @@ public class AnimatedTutorialWindow : WindowSingletonBehaviour<AnimatedTutorialW
 
     public void RequireShow()
     {
-        _tutorialDies = 2;
+        _tutorialDies = GameUI.TutorialRepeatDies;
     }
 
     public void Show()
@@ -91,7 +91,7 @@ public class AnimatedTutorialWindow : WindowSingletonBehaviour<AnimatedTutorialW
     private void Game_AfterRestart(bool isInGame)
     {
         _tutorialDies++;
-        if (Game.IsInitialized && Game.Player.LevelIndex == 0 && !Game.Player.IsLevelPlateau && _tutorialDies >= 2)
+        if (Game.IsInitialized && Game.Player.LevelIndex == 0 && !Game.Player.IsLevelPlateau && _tutorialDies >= GameUI.TutorialRepeatDies)
         {
             Show();
         }

@@ -128,7 +128,7 @@ public class GameUI : SingletonBehaviour<GameUI>
 
 		if (World.Levels == Consts.Levels.List)
 		{
-			displayLevelIndex = Game.Player.LevelIndex % 5;
+			displayLevelIndex = Game.Player.LevelIndex % Consts.LevelSet.LevelCount;
 
 			var currentSet = Consts.LevelSet.GetByLevel(Game.Player.LevelIndex);
 			var currentLocation = currentSet.LocationIndex;
@@ -142,7 +142,7 @@ public class GameUI : SingletonBehaviour<GameUI>
 
 				if (Consts.LevelSet.List[i].LocationIndex == currentLocation)
 				{
-					displayLevelIndex += 5;
+					displayLevelIndex += Consts.LevelSet.LevelCount;
 				}
 			}
 		}

@@ -315,7 +315,7 @@ public class LevelResultWindow : WindowSingletonBehaviour<LevelResultWindow>
 
         if (isSuccess)
         {
-            LowHpIndicator.Instance.Apply(100f, false);
+            LowHpIndicator.Instance.Apply(Consts.Player.MaxHealth, false);
         }
 
         SoundManager.Instance.PlayLocationOut();

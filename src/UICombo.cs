@@ -52,7 +52,7 @@ public class UICombo : SingletonBehaviour<UICombo>
 
 		if (isNew)
 		{
-			_labelZ += 2;
+			_labelZ += LabelZOffset;
 			_activeLabel.transform.ReplaceZLocal(_labelZ);
 			_activeLabel.Disabled += Label_Disabled;
 		}

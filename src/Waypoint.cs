@@ -171,7 +171,7 @@ public abstract class Waypoint : CachedSortedBehaviour
         Line = line;
         Direction = direction;
         RotationSpeed = rotationSpeed;
-        HasOutputCord = new bool[3];
+        HasOutputCord = new bool[Consts.Waypoint.MaxOutputCords];
         LevelIndex = levelIndex;
         IsPlateau = isPlateau;
         Stage = stage;
@@ -189,7 +189,7 @@ public abstract class Waypoint : CachedSortedBehaviour
     {
         CatchRadius = Radius + Consts.Waypoint.CatchZoneLength;
         CatchRadiusSquare = CatchRadius * CatchRadius;
-        PushOutForceRadius = (int)(Radius * 0.9f);
+        PushOutForceRadius = (int)(Radius * Consts.Waypoint.PushOutForceRadiusPercent);
         if (Stage != null)
         {
             ApplyStage(Stage);

@@ -82,7 +82,7 @@ public class World : SingletonBehaviour<World>
         get
         {
             if (_externalCordLength == 0)
-                _externalCordLength = (int)(Consts.Waypoint.CordLength * 1.5f);
+                _externalCordLength = (int)(Consts.Waypoint.CordLength * Consts.World.ExternalCordLengthMultiplier);
 
             return _externalCordLength;
         }
@@ -439,9 +439,9 @@ public class World : SingletonBehaviour<World>
                     var right = leftPointPos.x + objPos.LeftPoint.Radius + hw;
 
                     if (UnityEngine.Random.Range(0, 2) == 0)
-                        _objectPosTmp.Set((int)(right + 0.4f * (left - right)), (int)(leftPointPos.y + yOffsetSign * objPos.LeftPoint.Radius));
+                        _objectPosTmp.Set((int)(right + Consts.WorldObject.DistanceFromPoint * (left - right)), (int)(leftPointPos.y + yOffsetSign * objPos.LeftPoint.Radius));
                     else
-                        _objectPosTmp.Set((int)(left - 0.4f * (left - right)), (int)(rightPointPos.y + yOffsetSign * objPos.RightPoint.Radius));
+                        _objectPosTmp.Set((int)(left - Consts.WorldObject.DistanceFromPoint * (left - right)), (int)(rightPointPos.y + yOffsetSign * objPos.RightPoint.Radius));
 
                     var isIntersect = false;
                     var offsetRadius = objPrefab.GetOffsetRadius(settings);
@@ -1524,10 +1524,10 @@ public class World : SingletonBehaviour<World>
             _lines[3] = new Line(-1);
             _lines[4] = new Line(-1);
 
-            _mainCordSpriteIds = new int[3];
-            _auxiliaryCordSpriteIds = new int[3];
-            _secureCordSpriteIds = new int[3];
-            for (var i = 0; i < 3; i++)
+            _mainCordSpriteIds = new int[Consts.Waypoint.LineCordSpriteCount];
+            _auxiliaryCordSpriteIds = new int[Consts.Waypoint.LineCordSpriteCount];
+            _secureCordSpriteIds = new int[Consts.Waypoint.LineCordSpriteCount];
+            for (var i = 0; i < Consts.Waypoint.LineCordSpriteCount; i++)
             {
                 _mainCordSpriteIds[i] = CordPrefab.GetSpriteIdByName($"HullCordMain{i + 1:00}");
                 _auxiliaryCordSpriteIds[i] = CordPrefab.GetSpriteIdByName($"HullCordAuxiliary{i + 1:00}");
@@ -1536,7 +1536,7 @@ public class World : SingletonBehaviour<World>
 
             _lineCordRand = new UniqueRandom[_lines.Length];
             for (var i = 0; i < _lineCordRand.Length; i++)
-                _lineCordRand[i] = new UniqueRandom(0, 3);
+                _lineCordRand[i] = new UniqueRandom(0, Consts.Waypoint.LineCordSpriteCount);
 
             foreach (var prefab in WaypointPrefabs)
             {
