@@ -211,9 +211,9 @@ public class ComboLabel : CachedBehaviour
 		{
 			_animationLerp += deltaTime * MovementAnimationSpeed;
 			var t = _animationLerp - 1;
-			var scale = transform.localPosition;
-			scale.y = Mathf.SmoothStep(0, _movementHeight, t);
-			transform.localPosition = scale;
+			var position = transform.localPosition;
+			position.y = Mathf.SmoothStep(0, _movementHeight, t);
+			transform.localPosition = position;
 			ChangeAlpha(Mathf.Lerp(MiddleAlpha, EndAlpha, t));
 			CommitLabelChanges();
 			return;

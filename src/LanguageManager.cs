@@ -53,12 +53,10 @@ public static class LanguageManager
         }
 
         var header = "</xsd:schema>";
-        var headerIndex = header.Length;
-
         string text = tAsset.text;
 
         int index = text.IndexOf(header);
-        index += headerIndex;
+        index += header.Length;
 
         string elementsChunk = text.Substring(index);
 
@@ -83,8 +81,8 @@ public static class LanguageManager
                     foreach (XMLNode element in xmlNodeList)
                     {
                         var list = (XMLNodeList)element["value"];
-                        var node2 = list[0];
-                        string value = (string)node2["_text"];
+                        var valueNode = list[0];
+                        string value = (string)valueNode["_text"];
                         data.Add((string)element["@name"], value);
                     }
                 }

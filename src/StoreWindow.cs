@@ -144,9 +144,9 @@ public class StoreWindow : WindowSingletonBehaviour<StoreWindow>
 
 	private void UpdateControlsVisibility()
 	{
-		foreach (var gameObject in _fullGameDetail)
+		foreach (var detail in _fullGameDetail)
 		{
-			gameObject.SetActive(!Settings.IsGameBought);
+			detail.SetActive(!Settings.IsGameBought);
 		}
 		_saleDetail.gameObject.SetActive(!Settings.IsGameBought && IsSaleActive);
 	}

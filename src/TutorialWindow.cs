@@ -128,9 +128,9 @@ public class TutorialWindow : WindowSingletonBehaviour<TutorialWindow>
 
 	private void UpdateNextButton(bool isInitial)
 	{
-		bool playSelect = _activePageIndex + 1 < _activeItem.Pages.Length || _activeTypeIndex + 1 < _types.Length;
-		if (isInitial || !playSelect)
-			NextButton.Label.SetText(playSelect ? Locale.Tutorial.Next : Locale.Tutorial.Play);
+		bool hasNextPage = _activePageIndex + 1 < _activeItem.Pages.Length || _activeTypeIndex + 1 < _types.Length;
+		if (isInitial || !hasNextPage)
+			NextButton.Label.SetText(hasNextPage ? Locale.Tutorial.Next : Locale.Tutorial.Play);
 	}
 
 	private void GoToNextType()

@@ -60,8 +60,8 @@ public class UIStaticAnchor : CachedBehaviour
 
 
 		Vector2 position = GetPosition();
-		Vector2 beaindPosition = transform.position;
-		if (position != beaindPosition)
+		Vector2 currentPosition = transform.position;
+		if (position != currentPosition)
 		{
 			transform.ReplaceXY(position);
 		}

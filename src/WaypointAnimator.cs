@@ -219,9 +219,9 @@ public class WaypointAnimator : CachedBehaviour
         }
         if (Point.BoundsInternal != null)
         {
-            Color color2 = Point.BoundsInternal.color;
-            color2.a = alpha;
-            Point.BoundsInternal.color = color2;
+            Color color = Point.BoundsInternal.color;
+            color.a = alpha;
+            Point.BoundsInternal.color = color;
 
             float scale = MathS.LerpUnclamped(_startInternalScale, _endInternalScale, lerpValue);
             _tmpVector3.Set(scale, scale, 1);

@@ -113,8 +113,7 @@ public class WaypointRotating : WaypointRegular
     public override void Catch(Vector2 directionFromPlayer)
     {
         base.Catch(directionFromPlayer);
-        Vector2 dotVector = -directionFromPlayer;
-        if (Vector2.Dot(dotVector, HalfBoundsContainer.right) > 0)
+        if (Vector2.Dot(-directionFromPlayer, HalfBoundsContainer.right) > 0)
         {
             Type = _rightType;
         }

@@ -375,8 +375,7 @@ public class World : SingletonBehaviour<World>
             var objIndex = pair.Value.Objects.Count - 1;
             while (objIndex >= 0)
             {
-                var result = GenerateObject(pair.Value.Objects[objIndex], _mainLineIndex, minX, pair.Value);
-                if (result)
+                if (GenerateObject(pair.Value.Objects[objIndex], _mainLineIndex, minX, pair.Value))
                 {
                     pair.Value.Objects.RemoveAt(objIndex);
                     break;
@@ -419,11 +418,11 @@ public class World : SingletonBehaviour<World>
         {
             case ObjectGenerationType.CloseLinePoint:
             case ObjectGenerationType.NextLinePoint:
-                var yOffsetSign = 0f;
+                var yOffsetFactor = 0f;
                 if (settings.MovementHeightPercent == 0 || settings.MovementSpeed == 0)
                 {
-                    yOffsetSign = UnityEngine.Random.Range(Consts.WorldObject.YOffsetFromPointRadius.Min, Consts.WorldObject.YOffsetFromPointRadius.Max);
-                    yOffsetSign *= UnityEngine.Random.Range(0, 2) == 0 ? -1 : 1;
+                    yOffsetFactor = UnityEngine.Random.Range(Consts.WorldObject.YOffsetFromPointRadius.Min, Consts.WorldObject.YOffsetFromPointRadius.Max);
+                    yOffsetFactor *= UnityEngine.Random.Range(0, 2) == 0 ? -1 : 1;
                 }
 
                 foreach (var objPos in GetObjectPositions(playerLineIndex, minX, objPrefab.GenerationType == ObjectGenerationType.CloseLinePoint, settings.GenrationLines))
@@ -439,9 +438,9 @@ public class World : SingletonBehaviour<World>
                     var right = leftPointPos.x + objPos.LeftPoint.Radius + hw;
 
                     if (UnityEngine.Random.Range(0, 2) == 0)
-                        _objectPosTmp.Set((int)(right + Consts.WorldObject.DistanceFromPoint * (left - right)), (int)(leftPointPos.y + yOffsetSign * objPos.LeftPoint.Radius));
+                        _objectPosTmp.Set((int)(right + Consts.WorldObject.DistanceFromPoint * (left - right)), (int)(leftPointPos.y + yOffsetFactor * objPos.LeftPoint.Radius));
                     else
-                        _objectPosTmp.Set((int)(left - Consts.WorldObject.DistanceFromPoint * (left - right)), (int)(rightPointPos.y + yOffsetSign * objPos.RightPoint.Radius));
+                        _objectPosTmp.Set((int)(left - Consts.WorldObject.DistanceFromPoint * (left - right)), (int)(rightPointPos.y + yOffsetFactor * objPos.RightPoint.Radius));
 
                     var isIntersect = false;
                     var offsetRadius = objPrefab.GetOffsetRadius(settings);
@@ -456,11 +455,11 @@ public class World : SingletonBehaviour<World>
                         if (obj.SortPosition > maxSortPos)
                             break;
 
-                        var objPos2 = (Vector2)obj.transform.localPosition;
-                        var offsetRadius2 = obj.GetOffsetRadius(obj.Settings);
+                        var otherPos = (Vector2)obj.transform.localPosition;
+                        var otherOffsetRadius = obj.GetOffsetRadius(obj.Settings);
 
-                        if (objPos2.x.IsBetween(_objMinIntersectPosTmp.x - offsetRadius2, _objMaxIntersectPosTmp.x + offsetRadius2) &&
-                            objPos2.y.IsBetween(_objMinIntersectPosTmp.y - offsetRadius2, _objMaxIntersectPosTmp.y + offsetRadius2))
+                        if (otherPos.x.IsBetween(_objMinIntersectPosTmp.x - otherOffsetRadius, _objMaxIntersectPosTmp.x + otherOffsetRadius) &&
+                            otherPos.y.IsBetween(_objMinIntersectPosTmp.y - otherOffsetRadius, _objMaxIntersectPosTmp.y + otherOffsetRadius))
                         {
                             isIntersect = true;
                             break;
@@ -1666,7 +1665,7 @@ public class World : SingletonBehaviour<World>
 
             LevelIndex = Game.Player.LevelIndex;
 
-            var plateau = false;
+            var isStartPointInitialized = false;
             Vector2 pos;
             if (Game.Player.IsLevelPlateau)
             {
@@ -1677,7 +1676,7 @@ public class World : SingletonBehaviour<World>
                 StageIndex++;
 
                 InitializedStartPoint.InvokeThreadSafe(Instance, EventArgs.Empty);
-                plateau = true;
+                isStartPointInitialized = true;
 
                 pos = GetStartPoint().transform.localPosition;
             }
@@ -1694,10 +1693,10 @@ public class World : SingletonBehaviour<World>
 
             foreach (var tmp in GenerateNextPoints())
             {
-                if (!plateau && Points.Count > 0)
+                if (!isStartPointInitialized && Points.Count > 0)
                 {
                     InitializedStartPoint.InvokeThreadSafe(Instance, EventArgs.Empty);
-                    plateau = true;
+                    isStartPointInitialized = true;
                 }
             }
         }
