@@ -15,7 +15,7 @@ public static class Scene
     private static tk2dSpriteAnimation _clips;
     private static Transform _assets;
 
-    // Sprite names the code looks up, with placeholder sizes (width, height); any other sprite is 64x64 "Blank".
+    // Sprite names the code looks up, with placeholder sizes (width, height); the HullCord ones are 12x350 and any other sprite is 64x64 "Blank".
     private static readonly Dictionary<string, Vector2> SpriteSizes = new Dictionary<string, Vector2>
     {
         { "Blank", new Vector2(64, 64) }, { "Frame", new Vector2(64, 64) }, { "Body", new Vector2(52, 52) },
@@ -115,9 +115,9 @@ public static class Scene
         {
             sector.Colliders = Add<Transform>(sector.transform, "Colliders");
             sector.CenterCollider = (SphereCollider)Trigger(Add<SphereCollider>(sector.Colliders, "Center"));
-            var blade = Trigger(Add<BoxCollider>(sector.Colliders, "Blade"));
-            ((BoxCollider)blade).size = new Vector3(60, 200, 100);
-            ((BoxCollider)blade).center = new Vector3(0, 100, 0);
+            var blade = (BoxCollider)Trigger(Add<BoxCollider>(sector.Colliders, "Blade"));
+            blade.size = new Vector3(60, 200, 100);
+            blade.center = new Vector3(0, 100, 0);
             foreach (var collider in new Collider[] { sector.CenterCollider, blade })
             {
                 collider.gameObject.AddComponent<BlowingCollisionRedirector>().Receiver = sector;
@@ -499,7 +499,7 @@ public static class Scene
     private static void BuildAtlas()
     {
         var names = new List<string>(SpriteSizes.Keys);
-        names.AddRange(new[] { "Main", "Auxiliary", "Secure" }.SelectMany(line => Enumerable.Range(1, 3).Select(i => string.Format("HullCord{0}{1:00}", line, i))));
+        names.AddRange(new[] { "Main", "Auxiliary", "Secure" }.SelectMany(line => Enumerable.Range(1, Consts.Waypoint.LineCordSpriteCount).Select(i => string.Format("HullCord{0}{1:00}", line, i))));
         names.AddRange(Enum.GetNames(typeof(TaskType)).Select(type => "Task" + type));
         names.AddRange(Enum.GetNames(typeof(PlayerTalkEvent)).Select(e => "Talk" + e));
         names.AddRange(new[] { "ShipHull", "ShipLab", "ShipFactory" }.SelectMany(part => Enumerable.Range(1, 3).Select(i => part + i)));

@@ -9,8 +9,6 @@ using UnityEngine;
 /// </summary>
 public class Session
 {
-    private const float Step = 1f / 60f;
-
     private readonly StringBuilder _output = new StringBuilder();
     private Vector3 _touch = new Vector3(640, 360, 0);
 
@@ -147,18 +145,18 @@ public class Session
 
     private void Look()
     {
-        var windows = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(MonoBehaviour))
+        var windows = Resources.FindObjectsOfTypeAll(typeof(MonoBehaviour))
             .Where(c => c.GetType().Name.EndsWith("Window") && ((Component)c).gameObject.activeInHierarchy)
             .Select(c => c.GetType().Name);
         _output.AppendLine("windows: " + string.Join(", ", windows));
-        foreach (tk2dTextMesh label in UnityEngine.Resources.FindObjectsOfTypeAll(typeof(tk2dTextMesh)))
+        foreach (tk2dTextMesh label in Resources.FindObjectsOfTypeAll(typeof(tk2dTextMesh)))
         {
             if (label.gameObject.activeInHierarchy && !string.IsNullOrEmpty(label.text))
             {
                 _output.AppendLine("label " + Path(label.transform) + ": " + label.text.Replace("\n", " | "));
             }
         }
-        foreach (LevelItem item in UnityEngine.Resources.FindObjectsOfTypeAll(typeof(LevelItem)))
+        foreach (LevelItem item in Resources.FindObjectsOfTypeAll(typeof(LevelItem)))
         {
             if (item.gameObject.activeInHierarchy)
             {
@@ -214,7 +212,7 @@ public class Session
             {
                 _output.AppendLine("task status: " + string.Join(",", status.GetComponentsInChildren<tk2dSprite>().Select(s => s.CurrentSprite.name)));
             }
-            var objects = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(WorldObject)).Cast<WorldObject>()
+            var objects = Resources.FindObjectsOfTypeAll(typeof(WorldObject)).Cast<WorldObject>()
                 .Where(o => o.gameObject.activeInHierarchy && o.collider != null && o.collider.enabled && Math.Abs(o.transform.position.x - player.transform.position.x) < 1500)
                 .Select(o => string.Format(CultureInfo.InvariantCulture, "{0} {1:0},{2:0}", o.Type, o.transform.position.x, o.transform.position.y));
             _output.AppendLine("objects: " + string.Join(" ", objects));

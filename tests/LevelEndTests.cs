@@ -14,7 +14,7 @@ public class LevelEndTests : IClassFixture<LevelEndTests.Journey>
         _seen = journey.Seen;
     }
 
-    // The "done when" session, looked at on the way: level 1 through task, plateau and portal, Next, level 2 to its locked portal, Restart; then level 3 failed.
+    // One session, looked at on the way: level 1 through task, plateau and portal, Next, level 2 to its locked portal, Restart; then level 3 failed.
     public sealed class Journey
     {
         public readonly Dictionary<string, string> Seen = new Dictionary<string, string>();

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 15: texts, saved progress, application life, debug console and FPS.</summary>
+/// <summary>Texts, saved progress, application life, debug console and FPS.</summary>
 public class LifeTests
 {
     [Fact]

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 9: start, menus and choosing a level (fresh settings and saved progress).</summary>
+/// <summary>Start, menus and choosing a level (fresh settings and saved progress).</summary>
 public class MenuTests
 {
     private const string Locations = "UI/Windows/LocationSelectWindow/LocationsScroller/Locations/";

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Xunit;
 
-/// <summary>Issue 13: pause, settings and tutorials.</summary>
+/// <summary>Pause, settings and tutorials.</summary>
 public class OptionsTests
 {
     private const string Tutorial = "label UI/Windows/TutorialWindow/";

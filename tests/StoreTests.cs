@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Issue 14: store, offer, rate us and messages.</summary>
+/// <summary>Store, offer, rate us and messages.</summary>
 public class StoreTests
 {
     private const string Store = "label UI/Windows/StoreWindow/";

@@ -208,8 +208,7 @@ namespace UnityEngine
         /// <summary>Moves the body out along the normal and removes its velocity into the contact.</summary>
         private static void PushOut(Rigidbody body, Vector2 normal, float depth)
         {
-            Transform t = body.transform;
-            t.position += (Vector3)(normal * depth);
+            body.transform.position += (Vector3)(normal * depth);
             Vector3 v = body.velocity;
             float into = -Vector2.Dot(v, normal);
             if (into > 0f) body.velocity = v + (Vector3)(normal * into);

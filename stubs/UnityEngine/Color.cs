@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the Color value type.
+// Stand-in for the Unity engine (UnityEngine): the Color, Rect and Bounds value types.
 using System;
 
 namespace UnityEngine
