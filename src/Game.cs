@@ -181,7 +181,7 @@ public class Game : SingletonBehaviour<Game>
         AdUtility.Init();
 
         Restart(false);
-        LicenseWindow.Instance.gameObject.SetActive(true);
+        SingletonBehaviour<LicenseWindow>.Instance.gameObject.SetActive(true);
 
         if (Settings.CanRate)
         {

@@ -27,8 +27,8 @@ public class OfferWindow : WindowSingletonBehaviour<OfferWindow>
 
         _detailLabel.text = string.Format(_detailLabel.text, Consts.Levels.List.Length);
 
-        _salePriceLabel.text = StoreWindow.SaleGamePrice;
-        _actualPriceLabel.text = StoreWindow.ActualGamePrice;
+        _salePriceLabel.text = "0.99 $";
+        _actualPriceLabel.text = "1.99 $";
 
         _buyButton.uiItem.OnClick += _buyButton_OnClick;
         _backButton.uiItem.OnClick += _backButton_OnClick;
@@ -71,7 +71,7 @@ public class OfferWindow : WindowSingletonBehaviour<OfferWindow>
     private void _buyButton_OnClick()
     {
         UI.ShowWaitScreen();
-        BillingUtility.Purchase(StoreWindow.FullGameSku);
+        BillingUtility.Purchase("aroundthewire.fullgame");
     }
 
     private void BillingUtility_PurchaseCompleted(string sku, bool isSucccess)

@@ -256,7 +256,7 @@ public static class Settings
         }
         else
         {
-            var store = StoreWindow.Instance;
+            var store = SingletonBehaviour<StoreWindow>.Instance;
             if (store != null)
             {
                 foreach (var pack in store.RevivePacks)

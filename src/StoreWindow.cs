@@ -219,7 +219,7 @@ public class StoreWindow : WindowSingletonBehaviour<StoreWindow>
 
 			if (purchasedItem != null)
 			{
-				MessageWindow.Instance.Show(string.Format("Congratulations, you've got {0}", purchasedItem));
+				SingletonBehaviour<MessageWindow>.Instance.Show(string.Format("Congratulations, you've got {0}", purchasedItem));
 			}
 			else
 			{
@@ -230,6 +230,6 @@ public class StoreWindow : WindowSingletonBehaviour<StoreWindow>
 
 	private void BillingUtility_BillingNotSupported()
 	{
-		MessageWindow.Instance.Show(Locale.Game.BillingNotSupported);
+		SingletonBehaviour<MessageWindow>.Instance.Show(Locale.Game.BillingNotSupported);
 	}
 }
